@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using GalraLin.Common;
+using GalraLin.Internal;
+
+namespace GalraLin.SDK
+{
+	// Message
+	public sealed partial class NZMessage : NZObject<string, object>
+	{
+		/// <summary>
+		/// Delete messages
+		/// </summary>
+		/// <param name="callback"></param>
+		public static void DeleteMessages(List<NZMessage> messages, Action<NZResult> callback)
+		{
+			if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), callback)) return;
+			if (NZCore.instance.AssertCallback(messages != null, new NZResult(4000, "messages is invalid"), callback)) return;
+			if (NZCore.instance.AssertCallback(messages.Count > 0, new NZResult(4000, "messages count is 0"), callback)) return;
+			var sessionRequest = NZSessionRequest.DeleteMessagesRequest(messages);
+			NZCore.instance.SendRequest(sessionRequest, (result, content) =>
+			{
+				try {
+					// The local messages are marked Deleted before the result is checked, so they
+					// change even when the server call fails.
+					foreach (var message in messages)
+					{
+						message.state = NZMessageState.Deleted;
+					}
+					if (result.isSuccess)
+					{
+						NZDebug.Debug("NZMessage::DeleteMessages result : " + result.ToString());
+					}
+					else
+					{
+						NZDebug.Error("NZMessage::DeleteMessages result : " + result.ToString());
+					}
+				}
+				catch (Exception ex)
+				{
+					NZDebug.Exception(ex);
+					// The change to Deleted is not undone when an exception is reported here.
+					result = new NZResult(4001, ex.ToString());
+				}
+				if (callback != null) { callback(result); }
+			});
+		}
+	}
+}
