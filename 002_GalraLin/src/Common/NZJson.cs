@@ -2,7 +2,7 @@ using System;
 
 using GalraLin.Common.MiniJSON;
 
-using Valrinor.Base.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace GalraLin.Common
 {

@@ -98,10 +98,11 @@ namespace GalraLin.Common
 								}
 
 								// Callbacks always run on the main thread, through the async
-								// manager.
+								// manager. The status is read now, before the response is closed.
+								int statusCode = (int)response.StatusCode;
 								NZCore.instance.asyncManager.QueueOnMainThread(() =>
 								{
-									callback((int)response.StatusCode, Encoding.UTF8.GetString(buffer));
+									callback(statusCode, Encoding.UTF8.GetString(buffer));
 								});
 							}
 						}

@@ -57,7 +57,9 @@ namespace GalraLin.Internal
 
         public bool CreateValrinorGameObject()
         {
-            return false;
+            if (_controller == null)
+                controller = new NZLifecycleListener();
+            return true;
         }
     }
 

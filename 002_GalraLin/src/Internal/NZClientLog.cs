@@ -49,7 +49,7 @@ namespace GalraLin.Internal
 
                 // The callback ignores the result, so a failed send is neither retried nor
                 // reported.
-                NZWWW.Request(url + "/writeBasicLog", NZHttpMethod.Post, request, requestBody, (success, response) => { });
+                NZWWW.Request(url + "/writeBasicLog", NZHttpMethod.Post, request, requestBody, (bool success, string response) => { });
             }
             catch (Exception e)
             {

@@ -66,7 +66,7 @@ namespace GalraLin.Internal
             NZDebug.Enter("NZCore::SendRequest");
             // A failed check queues the callback with InvalidParam on the main thread and returns,
             // so the callback is never called inline.
-            if (AssertCallback(request != null, new NZResult(NZResult.InvalidParam, "request is null"), null, callback)) return;
+            if (AssertCallback(request != null, new NZResult(NZResult.NZResultCode.InvalidParameter, "request is null"), null, callback)) return;
 
             // The connection check runs on the async manager. Resume is queued back to the main
             // thread, presumably because it opens the connection and calls into the Unity side.
@@ -183,7 +183,7 @@ namespace GalraLin.Internal
                         });
                     } else {
                         if (callback != null) {
-                            NZResult result = new NZResult(NZResult.UnknownError);
+                            NZResult result = new NZResult(NZResult.NZResultCode.Failure);
                             callback(result, false);
                         }
                     }
@@ -248,7 +248,7 @@ namespace GalraLin.Internal
         private void Login(NZAccount account, NZAuthData authData, Action<NZResult> callback)
         {
             NZDebug.Verbose("NZCore::Login(" + account + ", " + authData + ")");
-            if (AssertCallback(account != null && account.IsValid(), new NZResult(NZResult.InvalidParam, "account is null"), callback)) return;
+            if (AssertCallback(account != null && account.IsValid(), new NZResult(NZResult.NZResultCode.InvalidParameter, "account is null"), callback)) return;
 
             NZSessionRequest request = NZSessionRequest.LoginRequest(account, authData);
 
@@ -258,7 +258,7 @@ namespace GalraLin.Internal
                         // Check player id
                         NZPlayer playerInfo = new NZPlayer((Dictionary<string, object>) content["player"]);
                         if (playerInfo == null || string.IsNullOrEmpty(playerInfo.playerId)) {
-                            if (callback != null) callback(new NZResult(NZResult.InternalError));
+                            if (callback != null) callback(new NZResult(NZResult.NZResultCode.InternalError));
                             return;
                         }
 
@@ -302,13 +302,13 @@ namespace GalraLin.Internal
                         // Persisted sign-in data is wiped only for AuthenticationFailed or
                         // SessionTimeout. Other failures clear the in-memory state but keep the
                         // saved data, so the next Start can retry.
-                        RemoveAuthData(result.code == NZResult.AuthenticationFailed || result.code == NZResult.SessionTimeout);
+                        RemoveAuthData(result.code == NZResult.NZResultCode.AuthFailure || result.code == NZResult.NZResultCode.SessionTimeout);
                         CloseSession();
                         NZDebug.Error("NZCore::Login result : " + result);
                     }
                 } catch (Exception e) {
                     NZDebug.Exception(e);
-                    result = new NZResult(NZResult.InternalClientError, e.ToString());
+                    result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                 }
                 if (callback != null) callback(result);
             });
@@ -319,8 +319,8 @@ namespace GalraLin.Internal
             NZDebug.Verbose("NZCore::Logout()");
             // A missing or invalid account or token is reported as AlreadyLoggedOut, not as an
             // error.
-            if (AssertCallback(_account != null && _account.IsValid(), new NZResult(NZResult.AlreadyLoggedOut), callback)) return;
-            if (AssertCallback(_authData != null && _authData.IsValid(), new NZResult(NZResult.AlreadyLoggedOut), callback)) return;
+            if (AssertCallback(_account != null && _account.IsValid(), new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
+            if (AssertCallback(_authData != null && _authData.IsValid(), new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
 
 
             NZSessionRequest request = NZSessionRequest.ZATLogoutRequest(_authData);
@@ -338,7 +338,7 @@ namespace GalraLin.Internal
                         NZDebug.Error("NZCore::Logout result : " + result);
                 } catch (Exception e) {
                     NZDebug.Exception(e);
-                    result = new NZResult(NZResult.InternalClientError, e.ToString());
+                    result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                 }
                 
                 if (callback != null) callback(result);
@@ -352,7 +352,7 @@ namespace GalraLin.Internal
             // without a null check, which SendPing relies on passing null only when authorized.
             if (account == null || !instance.isAuthorized) 
             {
-                callback(new NZResult(NZResult.HTTPStatusOK, ""));
+                callback(new NZResult(NZResult.NZResultCode.Success, ""));
                 return;
             }
             if (account.idpCode.Equals(NZAccount.NZIdpCode.Device)) {
@@ -369,7 +369,7 @@ namespace GalraLin.Internal
                             if (callback != null) callback(result);
                         });
                     } else {
-                        NZResult result = new NZResult(NZResult.UnknownError);
+                        NZResult result = new NZResult(NZResult.NZResultCode.Failure);
 
                         if (result.isSuccess)
                             NZDebug.Debug("NZCore::Resume result : " + result);
@@ -394,8 +394,8 @@ namespace GalraLin.Internal
 
         private void UpdateLocalPlayer(Action<NZResult> callback)
         {
-            if (AssertCallback(_account != null && _account.IsValid(), new NZResult(NZResult.AlreadyLoggedOut), callback)) return;
-            if (AssertCallback(_authData != null && _authData.IsValid(), new NZResult(NZResult.AlreadyLoggedOut), callback)) return;
+            if (AssertCallback(_account != null && _account.IsValid(), new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
+            if (AssertCallback(_authData != null && _authData.IsValid(), new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
 
             // request LocalPlayer
             NZSessionRequest request = NZSessionRequest.LocalPlayerRequest(_authData);
@@ -422,7 +422,7 @@ namespace GalraLin.Internal
                     }
                 } catch (Exception e) {
                     NZDebug.Exception(e);
-                    result = new NZResult(NZResult.InternalClientError, e.ToString());
+                    result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                     callback(result);
                 }
             });
@@ -563,8 +563,8 @@ namespace GalraLin.Internal
 
         internal void RefreshZAT(Action<NZResult> callback)
         {
-            if (AssertCallback(_account != null && _account.IsValid(), new NZResult(NZResult.AlreadyLoggedOut), callback)) return;
-            if (AssertCallback(_authData != null && _authData.IsValid(), new NZResult(NZResult.AlreadyLoggedOut), callback)) return;
+            if (AssertCallback(_account != null && _account.IsValid(), new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
+            if (AssertCallback(_authData != null && _authData.IsValid(), new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
 
             NZSessionRequest request = NZSessionRequest.ZATRefreshRequest(_authData);
 
@@ -583,13 +583,13 @@ namespace GalraLin.Internal
                         // only when the server rejects authentication or the session timed out.
                         // Any failure still closes the session, which also stops the heartbeat and
                         // ping.
-                        RemoveAuthData(result.code == NZResult.AuthenticationFailed || result.code == NZResult.SessionTimeout);
+                        RemoveAuthData(result.code == NZResult.NZResultCode.AuthFailure || result.code == NZResult.NZResultCode.SessionTimeout);
                         CloseSession();
                         NZDebug.Error("NZCore::RefreshZAT result : " + result);
                     }
                 } catch (Exception e) {
                     NZDebug.Exception(e);
-                    result = new NZResult(NZResult.InternalClientError, e.ToString());
+                    result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
                 }
                 if (callback != null)
                     callback(result);
@@ -606,14 +606,14 @@ namespace GalraLin.Internal
         {
             // infodesk 요청시 필수 파라미터 처리
             NZDebug.Verbose("NZCore::UpdateInfodeskViaHTTP");
-            if (AssertCallback(!string.IsNullOrEmpty(NZCore.instance.configuration.infodeskUrl), new NZResult(NZResult.InvalidParam, "invalid infodeskUrl"), callback)) return;
-            if (AssertCallback(!string.IsNullOrEmpty(NZCore.instance.configuration.appId), new NZResult(NZResult.InvalidParam, "invalid appId"), callback)) return;
-            if (AssertCallback(!string.IsNullOrEmpty(NZCore.instance.configuration.appVersion), new NZResult(NZResult.InvalidParam, "invalid appVersion"), callback)) return;
-            if (AssertCallback(!string.IsNullOrEmpty(NZUnity.sdkVersion), new NZResult(NZResult.InvalidParam, "invalid sdkVersion"), callback)) return;
-            if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.os), new NZResult(NZResult.InvalidParam, "invalid os"), callback)) return;
-            if (AssertCallback(!string.IsNullOrEmpty(NZCore.instance.configuration.market), new NZResult(NZResult.InvalidParam, "invalid market"), callback)) return;
-            if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.languageCode), new NZResult(NZResult.InvalidParam, "invalid languageCode"), callback)) return;
-            if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.deviceId), new NZResult(NZResult.InvalidParam, "invalid deviceId"), callback)) return;
+            if (AssertCallback(!string.IsNullOrEmpty(NZCore.instance.configuration.infodeskUrl), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid infodeskUrl"), callback)) return;
+            if (AssertCallback(!string.IsNullOrEmpty(NZCore.instance.configuration.appId), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid appId"), callback)) return;
+            if (AssertCallback(!string.IsNullOrEmpty(NZCore.instance.configuration.appVersion), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid appVersion"), callback)) return;
+            if (AssertCallback(!string.IsNullOrEmpty(NZUnity.sdkVersion), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid sdkVersion"), callback)) return;
+            if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.os), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid os"), callback)) return;
+            if (AssertCallback(!string.IsNullOrEmpty(NZCore.instance.configuration.market), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid market"), callback)) return;
+            if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.languageCode), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid languageCode"), callback)) return;
+            if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.deviceId), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid deviceId"), callback)) return;
 
             // The values are appended without URL encoding. They were checked above to be
             // non-empty.
@@ -640,11 +640,11 @@ namespace GalraLin.Internal
                         result = new NZResult((int)((long)httpResponseContent["status"]), (string)httpResponseContent["desc"]);
                         NZDebug.Debug("NZCore::UpdateInfodesk result : " + result);
                     } else {
-                        result = new NZResult(NZResult.InternalError);
+                        result = new NZResult(NZResult.NZResultCode.InternalError);
                         NZDebug.Error("NZCore::UpdateInfodesk result : " + result);
                     }
                 } else {
-                    result = new NZResult( NZResult.UnknownError, "Infodesk request fail");
+                    result = new NZResult( NZResult.NZResultCode.Failure, "Infodesk request fail");
                     NZDebug.Error("NZCore::UpdateInfodesk result : " + result);
                 }
                 if (callback != null) callback(result);
@@ -656,13 +656,13 @@ namespace GalraLin.Internal
         {
             NZDebug.Verbose("NZCore::UpdateInfodesk");
             // infodesk 요청시 필수 파라미터 처리
-            if (AssertCallback(!string.IsNullOrEmpty(NZCore.instance.configuration.appId), new NZResult(NZResult.InvalidParam, "invalid appId"), callback)) return;
-            if (AssertCallback(!string.IsNullOrEmpty(NZCore.instance.configuration.appVersion), new NZResult(NZResult.InvalidParam, "invalid appVersion"), callback)) return;
-            if (AssertCallback(!string.IsNullOrEmpty(NZUnity.sdkVersion), new NZResult(NZResult.InvalidParam, "invalid sdkVersion"), callback)) return;
-            if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.os), new NZResult(NZResult.InvalidParam, "invalid os"), callback)) return;
-            if (AssertCallback(!string.IsNullOrEmpty(NZCore.instance.configuration.market), new NZResult(NZResult.InvalidParam, "invalid market"), callback)) return;
-            if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.languageCode), new NZResult(NZResult.InvalidParam, "invalid languageCode"), callback)) return;
-            if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.deviceId), new NZResult(NZResult.InvalidParam, "invalid deviceId"), callback)) return;
+            if (AssertCallback(!string.IsNullOrEmpty(NZCore.instance.configuration.appId), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid appId"), callback)) return;
+            if (AssertCallback(!string.IsNullOrEmpty(NZCore.instance.configuration.appVersion), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid appVersion"), callback)) return;
+            if (AssertCallback(!string.IsNullOrEmpty(NZUnity.sdkVersion), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid sdkVersion"), callback)) return;
+            if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.os), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid os"), callback)) return;
+            if (AssertCallback(!string.IsNullOrEmpty(NZCore.instance.configuration.market), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid market"), callback)) return;
+            if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.languageCode), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid languageCode"), callback)) return;
+            if (AssertCallback(!string.IsNullOrEmpty(NZSystemInternal.instance.deviceId), new NZResult(NZResult.NZResultCode.InvalidParameter, "invalid deviceId"), callback)) return;
 
             NZSessionRequest request = NZSessionRequest.InfodeskRequest();
 

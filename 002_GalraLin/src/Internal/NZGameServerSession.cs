@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using GalraLin.Common;
 using GalraLin.SDK;
-using GalraLin.SDK.NZGameServer;
+using static GalraLin.SDK.NZGameServer;
 
 namespace GalraLin.Internal
 {

@@ -2,7 +2,7 @@ using System;
 using GalraLin.Common;
 using System.Collections.Generic;
 using GalraLin.Internal;
-using Valrinor.Base.WebSocketSharp;
+using WebSocketSharp;
 using GalraLin.SDK;
 
 
@@ -79,11 +79,15 @@ namespace GalraLin.Internal
 
                 // The connection is accepted only when the certificate has no policy errors of any
                 // kind.
-                ws.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
+                // The SSL configuration exists only for a secure (wss://) address.
+                if (ws.IsSecure)
+                    ws.SslConfiguration.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
 
                 ws.Log.Level = LogLevel.Trace;
-                ws.Log.SetOutput((a, b) => NZDebug.Verbose(a.Message));
-                ws.ConnectAsync();
+                ws.Log.Output = (a, b) => NZDebug.Verbose(a.Message);
+                // ConnectAsync is not supported on .NET, so Connect runs off the calling thread.
+                WebSocket socket = ws;
+                NZCore.instance.asyncManager.RunAsync(() => socket.Connect());
             }
         }
 

@@ -75,7 +75,7 @@ namespace GalraLin.SDK
         /// </summary>
         public static void Login(String idpCode, Action<NZResult> callback)
         {
-            if (NZCore.instance.AssertCallback(!String.IsNullOrEmpty(idpCode), new NZResult(NZResult.NZCode.NotSupported, "Not supported idp code"), callback))
+            if (NZCore.instance.AssertCallback(!String.IsNullOrEmpty(idpCode), new NZResult(NZResult.NZResultCode.NotSupported, "Not supported idp code"), callback))
                 return;
 
             NZDeviceAuth.Login(
@@ -94,7 +94,7 @@ namespace GalraLin.SDK
                     NZDebug.Error("Device Login Fail.");
                     if (callback != null)
                     {
-                        callback(new NZResult(NZResult.NZCode.AuthError, "Device login fail"));
+                        callback(new NZResult(NZResult.NZResultCode.IdpAuthFailure, "Device login fail"));
                     }
                 }
             );

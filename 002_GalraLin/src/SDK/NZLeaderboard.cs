@@ -74,7 +74,7 @@ namespace GalraLin.SDK
 
 			public string playerId
 			{
-				get{ return this.GetValueOrDefault(keyPlayerId, null); }
+				get{ return this.GetValueOrDefault<string, string>(keyPlayerId, null); }
 			}
 
 			/// <summary>

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 using GalraLin.Common;
 using GalraLin.Internal;
-using GalraLin.SimpleJSON;
 
 #endregion
 

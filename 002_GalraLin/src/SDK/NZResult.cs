@@ -27,11 +27,13 @@ namespace GalraLin.SDK {
 			public const int ServerTimeout = 2001;
 			public const int ServerException = 2002;
 			public const int ServerInvalidResponse = 2003;
+			public const int SessionTimeout = 2004;
 			public const int InitializationFailed = 3000;
 			public const int NotInitialized = 3001;
 			public const int NotAuthorized = 3002;
 			public const int InvalidParameter = 4000;
 			public const int ClientException = 4001;
+			public const int NotSupported = 4002;
 			public const int IdpAuthFailure = 4010;
             public const int UserCanceled = 9001;
             public const int AppTerminate = 9900;

@@ -10,7 +10,7 @@ namespace GalraLin.SDK
     /// </summary>
     public static class SKObjectExt
 	{
-        public static TReturn GetValueOrDefault<TKey, TReturn>(this NZObject<TKey, object> dictionary, TKey key, TReturn defaultValue)
+        public static TReturn GetValueOrDefault<TKey, TReturn>(this NZObject<TKey, object> dictionary, TKey key, TReturn defaultValue = default)
         {
 			// Enum 일 경우
 			if (typeof(TReturn).IsEnum)

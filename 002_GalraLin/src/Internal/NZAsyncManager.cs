@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
+using GalraLin.Common;
+
+namespace GalraLin.Internal
+{
+	/// <summary>
+	/// Runs work on pool threads and queues callbacks that OnUpdate runs on the main thread.
+	/// </summary>
+	public sealed class NZAsyncManager
+	{
+		private readonly Queue<Action> _mainThreadQueue = new Queue<Action>();
+		private bool _enabled = true;
+
+		public void RunAsync(Action action)
+		{
+			ThreadPool.QueueUserWorkItem(_ =>
+			{
+				try { action(); }
+				catch (Exception e) { NZDebug.Exception(e); }
+			});
+		}
+
+		public void QueueOnMainThread(Action action)
+		{
+			lock (_mainThreadQueue)
+			{
+				_mainThreadQueue.Enqueue(action);
+			}
+		}
+
+		/// <summary>
+		/// Runs what was queued before this call; actions queued while it runs wait for the next one.
+		/// </summary>
+		public void OnUpdate()
+		{
+			if (!_enabled) return;
+
+			Action[] actions;
+			lock (_mainThreadQueue)
+			{
+				actions = _mainThreadQueue.ToArray();
+				_mainThreadQueue.Clear();
+			}
+			foreach (var action in actions)
+			{
+				try { action(); }
+				catch (Exception e) { NZDebug.Exception(e); }
+			}
+		}
+
+		public void OnEnable()
+		{
+			_enabled = true;
+		}
+
+		public void OnDisable()
+		{
+			_enabled = false;
+		}
+	}
+}
