@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Threading;
 
 using GalraLin.Internal;
@@ -22,9 +23,11 @@ namespace GalraLin.Tests
     /// </summary>
     public static class Sdk
     {
-        public static PlatformServer Server { get; }
+        public static PlatformServer Server { get; private set; }
 
-        static Sdk()
+        /// <summary>Runs when the test assembly loads, before any test touches the SDK.</summary>
+        [ModuleInitializer]
+        internal static void Start()
         {
             File.Delete("valrinor.conf");
             var listener = new TcpListener(IPAddress.Loopback, 0);
