@@ -75,18 +75,18 @@ namespace GalraLin.SDK
 
 		/// <summary>
 		/// Builds a new list of NZItem wrappers on every read, so changes to the returned list are
-		/// not stored. Returns null when the key is absent or the value does not convert to a list
-		/// of dictionaries.
+		/// not stored. Returns null when the key is absent or the value is not a list; each entry
+		/// must be a dictionary.
 		/// </summary>
 		public List<NZItem> items
 		{
 			get
 			{
-				var itemList = this.GetValueOrDefault<string, List<Dictionary<string, object>>>(keyItems, null);
+				var itemList = this.GetValueOrDefault<string, List<object>>(keyItems, null);
 				if (itemList != null)
 				{
 					var result = new List<NZItem>();
-					foreach (var itemDic in itemList)
+					foreach (Dictionary<string, object> itemDic in itemList)
 					{
 						result.Add(new NZItem(itemDic));
 					}

@@ -26,9 +26,9 @@ namespace GalraLin.SDK.Kakao
                 {
                     if (result.isSuccess)
                     {
-                        // The shared profile is replaced with one built from null, and the local
-                        // userProfile stays null, so the callback always receives null here.
-                        NZKakaoUserProfile._userProfile = new NZKakaoUserProfile(null);
+                        // The reply becomes the shared profile, which the callback receives too.
+                        userProfile = new NZKakaoUserProfile(content);
+                        NZKakaoUserProfile._userProfile = userProfile;
                     }
                 }
                 catch (Exception e)
@@ -106,7 +106,7 @@ namespace GalraLin.SDK.Kakao
                     if (result.isSuccess)
                     {
                         response = new NZKakaoFriendsResponse();
-                        object[] elements = (object[])content["elements"];
+                        List<object> elements = (List<object>)content["elements"];
                         int totalCount = Convert.ToInt32(content["total_count"]);
 
                         response["totalCount"] = totalCount;
@@ -150,7 +150,7 @@ namespace GalraLin.SDK.Kakao
                     if (result.isSuccess)
                     {
                         response = new NZKakaoFriendsResponse();
-                        object[] elements = (object[])content["elements"];
+                        List<object> elements = (List<object>)content["elements"];
                         int totalCount = Convert.ToInt32(content["total_count"]);
 
                         response["totalCount"] = totalCount;

@@ -25,7 +25,9 @@ namespace GalraLin.SDK.Kakao
                 { "Content-Type", "application/x-www-form-urlencoded;charset=utf-8"}
             };
 
-            NZWWW.Request(uri + api, NZWWW.NZHttpMethod.Post, headers, body, (code, json) =>
+            // The configuration key kakaoApiUrl, when set, points the requests elsewhere.
+            string baseUri = NZApplication.configuration.GetValueOrDefault("kakaoApiUrl", uri);
+            NZWWW.Request(baseUri + api, NZWWW.NZHttpMethod.Post, headers, body, (code, json) =>
             {
                 Dictionary<string, object> content = null;
 
