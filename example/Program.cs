@@ -1,6 +1,7 @@
 // Plays the game engine's part against the platform stand-in (stubs/PlatformServer) at the port
 // given as the first argument: shared data and log hooks, the service addresses, Notify(Enable),
-// Notify(Update) while it waits, Start, a device sign-in, and Notify(Quit).
+// Notify(Update) while it waits, Start, a device sign-in, a score and the rankings through the
+// engine-facing API (001), and Notify(Quit).
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -39,5 +40,17 @@ NZAuth.Login("device", result => login = result);
 WaitFor(() => login != null);
 Console.WriteLine("Login: " + login?.code);
 Console.WriteLine("Player: " + NZLocalPlayer.currentPlayer?.playerId);
+
+NZResult reported = null;
+Valrinor.SDK.NZLeaderboard.ReportScore("weekly", 1200, result => reported = result);
+WaitFor(() => reported != null);
+Console.WriteLine("ReportScore: " + reported.code);
+
+Valrinor.SDK.NZResult<Valrinor.SDK.NZLeaderboard.NZRankingResponse> rankings = null;
+Valrinor.SDK.NZLeaderboard.LoadRankings("weekly", 1, 10, result => rankings = result);
+WaitFor(() => rankings != null);
+Console.WriteLine("LoadRankings: " + rankings.code + ", " + rankings.content.totalPlayerCount + " players");
+foreach (var row in rankings.content.rankingInfos)
+    Console.WriteLine("  #" + row.rank + " " + row.playerId + " " + row.score + (row.isLocalPlayer ? " (you)" : ""));
 
 NZLifecycleListener.Notify(NZLifecycleEvent.Quit);

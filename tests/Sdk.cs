@@ -40,8 +40,8 @@ namespace GalraLin.Tests
             NZPlatform.SharedData = JsonConvert.SerializeObject(new {
                 configuration = new {
                     appId = PlatformServer.AppId, appSecret = PlatformServer.AppSecret, appVersion = "1.0.0", market = "GooglePlay",
-                    debugLevel = "Verbose", serverZone = "global", serverType = "alpha", useGameFramework = false } });
-            NZPlatform.LogOutput = NZPlatform.LogDebug = NZPlatform.LogWarning = NZPlatform.LogError = x => File.AppendAllText("/tmp/sdk.log", x + "\n"); NZPlatform.LogException = x => File.AppendAllText("/tmp/sdk.log", x + "\n");
+                    debugLevel = "Error", serverZone = "global", serverType = "alpha", useGameFramework = false } });
+            System.Reflection.Assembly.Load("MobilePlatform");
             NZLifecycleListener.Notify(NZLifecycleEvent.Enable);
             NZApplication.SetConfiguration(new Dictionary<string, object> {
                 { "infodeskUrl", Server.BaseUrl + "/v2/app" }, { "sessionUrl", Server.SessionUrl },

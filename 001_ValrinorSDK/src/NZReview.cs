@@ -1,4 +1,5 @@
 using Valrinor.SDK.Internal;
+using GalraLin.SDK;
 
 namespace Valrinor.SDK
 {

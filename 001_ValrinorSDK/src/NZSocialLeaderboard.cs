@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Valrinor.SDK.Internal;
+using GalraLin.SDK;
 
 namespace Valrinor.SDK
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Valrinor.Internal;
 using Valrinor.SDK.Internal;
+using GalraLin.SDK;
 
 namespace Valrinor.SDK
 {

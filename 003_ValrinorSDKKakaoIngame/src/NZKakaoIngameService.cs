@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Valrinor;
 using Valrinor.Internal;
 using Valrinor.SDK.Internal;
+using GalraLin.SDK;
 
 namespace Valrinor.SDK.Kakao.Ingame
 {

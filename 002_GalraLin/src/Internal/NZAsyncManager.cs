@@ -13,6 +13,15 @@ namespace GalraLin.Internal
 	{
 		private readonly Queue<Action> _mainThreadQueue = new Queue<Action>();
 		private bool _enabled = true;
+		private int _mainThreadId = -1;
+
+		/// <summary>
+		/// True on the thread that drives the lifecycle (the one that last ran OnEnable or OnUpdate).
+		/// </summary>
+		public bool isMainThread
+		{
+			get { return Thread.CurrentThread.ManagedThreadId == _mainThreadId; }
+		}
 
 		public void RunAsync(Action action)
 		{
@@ -36,6 +45,7 @@ namespace GalraLin.Internal
 		/// </summary>
 		public void OnUpdate()
 		{
+			_mainThreadId = Thread.CurrentThread.ManagedThreadId;
 			if (!_enabled) return;
 
 			Action[] actions;
@@ -53,6 +63,7 @@ namespace GalraLin.Internal
 
 		public void OnEnable()
 		{
+			_mainThreadId = Thread.CurrentThread.ManagedThreadId;
 			_enabled = true;
 		}
 
