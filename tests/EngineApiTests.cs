@@ -170,6 +170,7 @@ namespace GalraLin.Tests
 
             var unknown = OnWorker(() => InterfaceBroker.Request<string>("Valrinor://Achievement.unlock", null, (code, description, content) => code + " parsed").Acquire());
             Assert.Equal((404, "404 parsed"), (unknown.code, unknown.content));
+            Assert.Contains("Not supported", unknown.description);
             Assert.Equal(404, OnWorker(() => InterfaceBroker.Request("Valrinor://Leaderboard.loadFriends", null).Acquire()).code);
 
             Sdk.SignOut();

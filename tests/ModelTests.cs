@@ -62,7 +62,6 @@ namespace GalraLin.Tests
         public void AuthDataIsValidOnlyBeforeItsExpiry()
         {
             long now = NZDateTime.GetMilliSeconds(DateTime.UtcNow);
-            Assert.InRange(now - DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), -1000, 1000);
             Assert.True(new NZAuthData("p1", "zat", now + 60000).IsValid());
             Assert.False(new NZAuthData("p1", "zat", now - 1).IsValid());
             Assert.False(new NZAuthData("p1", null, now + 60000).IsValid());

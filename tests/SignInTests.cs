@@ -124,7 +124,7 @@ namespace GalraLin.Tests
         {
             Sdk.SignOut();
             var sdk = Sdk.Server.Infodesk["sdk"];
-            sdk["heartbeatInterval"] = 200;
+            sdk["heartbeatInterval"] = 500;
             Sdk.Server.ZatLifetimeMs = 10 * 60 * 1000;
             try
             {

@@ -304,7 +304,7 @@ namespace Valrinor.Stubs
                         session.PlayerId = null;
                         return new Reply();
                     case "session://v2/auth/refresh":
-                        tokens.Remove((string)body["zat"]);
+                        // The old zat stays good until it expires, as requests may be in flight.
                         return new Reply { content = IssueZat(playerId) };
                     case "session://v2/app/heartbeat":
                         Heartbeats++;

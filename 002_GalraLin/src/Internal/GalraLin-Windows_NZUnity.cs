@@ -34,7 +34,7 @@ namespace GalraLin.Internal
         }
 
         /// <summary>
-        /// Can return null while no controller has been set; callers must handle that case.
+        /// Reading it creates the controller on first use, through CreateValrinorGameObject.
         /// </summary>
         public NZLifecycleListener controller
         {
