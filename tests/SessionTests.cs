@@ -64,6 +64,7 @@ namespace GalraLin.Tests
             {
                 Sdk.SignIn();
                 Assert.Equal(new[] { NZGameServerConnectionState.Connected }, states);
+                Sdk.Pump(() => GalraLin.Internal.NZGameServerSession.instance.session.isAuthorized);
 
                 var (result, content) = Sdk.Wait<Dictionary<string, object>>(cb => Request("game://room/join", null, new Dictionary<string, object> { { "room", "r1" } }, 5, cb));
                 Assert.Equal(200, result.code);

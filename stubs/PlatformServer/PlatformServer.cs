@@ -493,9 +493,15 @@ namespace Valrinor.Stubs
                     PlayerId = playerId;
                     lock (server.sync) server.gameSessions.Add(this);
                 }
-                Send(new JArray(LoginUri, new JObject { ["txNo"] = frame[1]["txNo"] },
-                    new JObject { ["status"] = playerId != null ? 200 : 401, ["desc"] = playerId != null ? "OK" : "invalid zat" }).ToString(Formatting.None));
-                if (playerId == null) Context.WebSocket.Close();
+                // Sent a moment later: on .NET, websocket-sharp's client loses a message that lands
+                // while its open handler runs (it hands it on with Delegate.BeginInvoke).
+                var reply = new JArray(LoginUri, new JObject { ["txNo"] = frame[1]["txNo"] },
+                    new JObject { ["status"] = playerId != null ? 200 : 401, ["desc"] = playerId != null ? "OK" : "invalid zat" }).ToString(Formatting.None);
+                System.Threading.Tasks.Task.Delay(300).ContinueWith(_ =>
+                {
+                    Send(reply);
+                    if (playerId == null) Context.WebSocket.Close();
+                });
             }
 
             protected override void OnClose(CloseEventArgs e) { lock (server.sync) server.gameSessions.Remove(this); }
