@@ -64,7 +64,7 @@ namespace GalraLin.Internal
         public void SendRequest(NZSessionRequest request, Action<NZResult, Dictionary<string, object>> callback)
         {
             NZDebug.Enter("NZCore::SendRequest");
-            // A failed check queues the callback with InvalidParam on the main thread and returns,
+            // A failed check queues the callback with InvalidParameter on the main thread and returns,
             // so the callback is never called inline.
             if (AssertCallback(request != null, new NZResult(NZResult.NZResultCode.InvalidParameter, "request is null"), null, callback)) return;
 
@@ -299,7 +299,7 @@ namespace GalraLin.Internal
 
                         NZDebug.Debug("NZCore::Login result : " + result);
                     } else {
-                        // Persisted sign-in data is wiped only for AuthenticationFailed or
+                        // Persisted sign-in data is wiped only for AuthFailure or
                         // SessionTimeout. Other failures clear the in-memory state but keep the
                         // saved data, so the next Start can retry.
                         RemoveAuthData(result.code == NZResult.NZResultCode.AuthFailure || result.code == NZResult.NZResultCode.SessionTimeout);
@@ -317,7 +317,7 @@ namespace GalraLin.Internal
         internal void Logout(Action<NZResult> callback)
         {
             NZDebug.Verbose("NZCore::Logout()");
-            // A missing or invalid account or token is reported as AlreadyLoggedOut, not as an
+            // A missing or invalid account or token is reported as NotAuthorized, not as an
             // error.
             if (AssertCallback(_account != null && _account.IsValid(), new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
             if (AssertCallback(_authData != null && _authData.IsValid(), new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
@@ -348,7 +348,7 @@ namespace GalraLin.Internal
         public void Resume(Action<NZResult> callback)
         {
             NZDebug.Verbose("NZCore::Resume()");
-            // Nothing to resume: success is reported as HTTPStatusOK. The callback is called
+            // Nothing to resume: success is reported as Success. The callback is called
             // without a null check, which SendPing relies on passing null only when authorized.
             if (account == null || !instance.isAuthorized) 
             {
