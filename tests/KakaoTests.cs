@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using GalraLin.SDK;
 using GalraLin.SDK.Kakao;
 using Xunit;
@@ -9,6 +10,7 @@ namespace GalraLin.Tests
     {
         public KakaoTests()
         {
+            // The host's way: the token its own Kakao sign-in gave.
             NZKakaoRequest.accessToken = "kakao-token-1";
         }
 
@@ -18,6 +20,7 @@ namespace GalraLin.Tests
             var (result, profile) = Sdk.Wait<NZKakaoUserProfile>(NZKakaoGameAPI.RequestMe);
             Assert.Equal(200, result.code);
             Assert.Equal((1001L, "Haneul", 5001L, 30), (profile.id, profile.nickname, profile.serviceUserId, profile.remainingInviteCount));
+            Assert.Equal(new Dictionary<string, string> { ["title"] = "Archer", ["guild"] = "North Wind", ["level"] = "12" }, profile.properties);
             Assert.Same(profile, NZKakaoUserProfile.userProfile);
         }
 

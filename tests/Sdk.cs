@@ -30,8 +30,6 @@ namespace GalraLin.Tests
         internal static void Start()
         {
             File.Delete("valrinor.conf");
-            // The stand-in shares this process's thread pool with the SDK's blocking socket checks.
-            ThreadPool.SetMinThreads(64, 64);
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;

@@ -30,6 +30,27 @@ namespace GalraLin.Tests
         }
 
         [Fact]
+        public void RequestsSharingAHeaderGetTheirOwnAnswers()
+        {
+            Sdk.SignIn();
+            var header = new Dictionary<string, object> { { "trace", "shared" } };
+            var answers = new Dictionary<long, object>();
+            foreach (long n in new[] { 1L, 2L })
+                NZSession.Request("session://v2/custom/echo", header, new Dictionary<string, object> { { "n", n } }, 5, (r, c) => answers[n] = c["n"]);
+            Sdk.Pump(() => answers.Count == 2);
+            Assert.Equal((1L, 2L), (answers[1], answers[2]));
+        }
+
+        [Fact]
+        public void RequestWhileTheSessionIsClosedTimesOut()
+        {
+            Sdk.SignOut();
+            var (result, promotion) = Sdk.Wait<NZPromotion>(NZPromotion.LoadEndingPromotion);
+            Assert.Equal(NZResult.NZResultCode.ServerTimeout, result.code);
+            Assert.Null(promotion);
+        }
+
+        [Fact]
         public void OnlinePushReachesTheListenerUntilUnregistered()
         {
             Sdk.SignIn();

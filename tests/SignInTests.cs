@@ -48,6 +48,38 @@ namespace GalraLin.Tests
         }
 
         [Fact]
+        public void StartWithAnEmptyMarketAnswersInvalidParameter()
+        {
+            Sdk.SignOut();
+            NZApplication.SetConfiguration(new Dictionary<string, object> { { "market", "" } });
+            try
+            {
+                Assert.Equal(NZResult.NZResultCode.InvalidParameter, Sdk.Wait<bool>(NZApplication.Start).result.code);
+            }
+            finally
+            {
+                NZApplication.SetConfiguration(new Dictionary<string, object> { { "market", "GooglePlay" } });
+            }
+        }
+
+        [Fact]
+        public void ResumeAnswersWhenTheSessionServerIsDown()
+        {
+            Sdk.SignIn();
+            NZApplication.Pause();
+            NZApplication.SetConfiguration(new Dictionary<string, object> { { "sessionUrl", "ws://127.0.0.1:1/session" } });
+            try
+            {
+                Assert.Equal(NZResult.NZResultCode.NetworkFailure, Sdk.Wait(NZApplication.Resume).code);
+            }
+            finally
+            {
+                NZApplication.SetConfiguration(new Dictionary<string, object> { { "sessionUrl", Sdk.Server.SessionUrl } });
+            }
+            Assert.Equal(200, Sdk.Wait(NZApplication.Resume).code);
+        }
+
+        [Fact]
         public void PauseClosesTheSessionAndResumeReconnects()
         {
             Sdk.SignIn();
@@ -91,6 +123,7 @@ namespace GalraLin.Tests
                 players.Add(NZLocalPlayer.currentPlayer.playerId);
             }
             Assert.Equal(accounts.Length, players.Count);
+            Assert.Equal(NZResult.NZResultCode.InvalidParameter, Sdk.Wait(cb => NZAuth.Authorize(NZAccount.CreateFacebookAccount("", "fb-token"), cb)).code);
         }
 
         [Fact]

@@ -151,7 +151,8 @@ namespace Valrinor.Stubs
         public Dictionary<string, JObject> KakaoUsers { get; } = new Dictionary<string, JObject> {
             { "kakao-token-1", new JObject { ["id"] = 1001L, ["uuid"] = "u-1001", ["serviceUserId"] = 5001L, ["nickname"] = "Haneul",
                 ["profileImagePath"] = "http://127.0.0.1/p/1001.png", ["thumbnailImagePath"] = "http://127.0.0.1/t/1001.png",
-                ["remainingInviteCount"] = 30, ["remainingGroupMsgCount"] = 10, ["msgBlocked"] = false, ["countryISO"] = "KR" } },
+                ["remainingInviteCount"] = 30, ["remainingGroupMsgCount"] = 10, ["msgBlocked"] = false, ["countryISO"] = "KR",
+                ["properties"] = new JObject { ["title"] = "Archer", ["guild"] = "North Wind", ["level"] = 12 } } },
         };
 
         public List<JObject> KakaoFriends { get; } = Enumerable.Range(1, 5).Select(i => new JObject {

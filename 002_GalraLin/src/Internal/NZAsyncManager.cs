@@ -7,7 +7,7 @@ using GalraLin.Common;
 namespace GalraLin.Internal
 {
 	/// <summary>
-	/// Runs work on pool threads and queues callbacks that OnUpdate runs on the main thread.
+	/// Runs work on background threads and queues callbacks that OnUpdate runs on the main thread.
 	/// </summary>
 	public sealed class NZAsyncManager
 	{
@@ -25,11 +25,13 @@ namespace GalraLin.Internal
 
 		public void RunAsync(Action action)
 		{
-			ThreadPool.QueueUserWorkItem(_ =>
+			// A thread of its own: the work may block (IsAlive's ping, Connect), and so may the
+			// host's pool threads that wait for answers.
+			new Thread(() =>
 			{
 				try { action(); }
 				catch (Exception e) { NZDebug.Exception(e); }
-			});
+			}) { IsBackground = true }.Start();
 		}
 
 		public void QueueOnMainThread(Action action)

@@ -219,9 +219,13 @@ namespace GalraLin.Internal
 
             string Url = (string)NZCore.instance.configuration["sessionUrl"];
 
-            // The open result x is ignored, so the infodesk request goes out even if the open
-            // failed. SendRequest then tries Resume for a closed connection.
+            // An open failure goes to the callback, with a null second result, so SendRequest does
+            // not try Resume again on a connection that cannot open.
             _sessionConnection.Open(Url, (NZResult x) => {
+                if (!x.isSuccess) {
+                    if (callback != null) callback(x, null);
+                    return;
+                }
                 UpdateInfodesk((NZResult infodeskResult) => {
                     if (infodeskResult.isSuccess) {
                         Login(account, authData, (NZResult loginResult) => {
@@ -237,8 +241,8 @@ namespace GalraLin.Internal
                             }
                         });
                     } else {
-                        // When the infodesk step fails, the second result is null. Callers that
-                        // read loginResult must handle null.
+                        // When the open or infodesk step fails, the second result is null.
+                        // Callers that read loginResult must handle null.
                         if (callback != null) callback(infodeskResult, null);
                     }
                 });
@@ -361,6 +365,7 @@ namespace GalraLin.Internal
                         _account = NZAccount.CreateDeviceAccount(userId, accessToken);
 
                         ConnectAndUpdateInfodeskAndLogin(_account, _authData, (NZResult infodeskRes, NZResult result) => {
+                            result = result ?? infodeskRes;
                             if (result.isSuccess)
                                 NZDebug.Debug("NZCore::Resume result : " + result);
                             else
@@ -381,6 +386,7 @@ namespace GalraLin.Internal
                 });
             } else {
                 ConnectAndUpdateInfodeskAndLogin(_account, _authData, (NZResult infodeskRes, NZResult result) => {
+                    result = result ?? infodeskRes;
                     if (result.isSuccess)
                         NZDebug.Debug("NZCore::Resume result : " + result);
                     else

@@ -83,8 +83,8 @@ namespace GalraLin.Internal
                 if (ws.IsSecure)
                     ws.SslConfiguration.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
 
-                ws.Log.Level = LogLevel.Trace;
                 ws.Log.Output = (a, b) => NZDebug.Verbose(a.Message);
+                ws.Log.Level = LogLevel.Trace;
                 // ConnectAsync is not supported on .NET, so Connect runs off the calling thread.
                 WebSocket socket = ws;
                 NZCore.instance.asyncManager.RunAsync(() => socket.Connect());
@@ -374,6 +374,9 @@ namespace GalraLin.Internal
                     // already find it.
                     transactions[transaction.transactionNo] = transaction;
                     NZDebug.Verbose("transaction registered : " + transaction.ToString());
+                    // The timer starts before sending, so a send that throws still ends in the
+                    // timeout result.
+                    transaction.StartTimeoutTimer(OnTimeout);
                 }
 
                 string requestString = transaction.request.RequestString();
@@ -381,13 +384,6 @@ namespace GalraLin.Internal
                 NZDebug.Debug("NZSessionConnection::Send(" + requestString + ")");
 
                 ws.Send(requestString);
-
-                if (callback != null)
-                {
-                    // The timer starts only after the send call returns. If sending throws, no
-                    // timer is started.
-                    transaction.StartTimeoutTimer(OnTimeout);
-                }
             }
             catch (Exception ee)
             {

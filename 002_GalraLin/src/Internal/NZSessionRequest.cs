@@ -17,7 +17,8 @@ namespace GalraLin.Internal
 		public NZSessionRequest(string uri, Dictionary<string, object> header, Dictionary<string, object> body)
 		{
 			this.uri = uri;
-			this.header = header ?? new Dictionary<string, object>();
+			// A copy, so the txNo written into it stays this request's own.
+			this.header = header == null ? new Dictionary<string, object>() : new Dictionary<string, object>(header);
 			this.body = body ?? new Dictionary<string, object>();
 		}
 

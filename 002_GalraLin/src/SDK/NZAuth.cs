@@ -84,7 +84,7 @@ namespace GalraLin.SDK
                     if (isLogin)
                     {
                         // If the device login reports success but gives an empty id or token, this
-                        // returns null, and Authorize then dereferences the account.
+                        // returns null, which Authorize answers with InvalidParameter.
                         NZAccount account = NZAccount.CreateDeviceAccount(userId, accessToken);
                         NZAuth.Authorize(account, callback);
 
@@ -106,12 +106,12 @@ namespace GalraLin.SDK
         }
 
         /// <summary>
-        /// account must not be null, because its idpCode is read first. If a login already exists,
-        /// this is logged before the new connection starts.
+        /// A null account is answered by the login step with InvalidParameter. If a login already
+        /// exists, this is logged before the new connection starts.
         /// </summary>
         public static void Authorize(NZAccount account, Action<NZResult> callback)
         {
-            NZDebug.Verbose("NZAuth::Authorize : " + account.idpCode);
+            NZDebug.Verbose("NZAuth::Authorize : " + account?.idpCode);
             if (isAuthorized)
                 NZClientLog.HasPrevLoginData(account);
 

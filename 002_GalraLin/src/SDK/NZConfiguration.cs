@@ -132,10 +132,8 @@ namespace GalraLin.SDK
                 this[keySessionUrl] = SessionUrl(serverZone, serverType);
                 this[keyOpenApiUrl] = OpenApiUrl(serverZone, serverType);
 
-                // This needs the stored string to match an enum name exactly, for example
-                // "Verbose". A lowercase value such as "verbose", which the other constructor
-                // writes, fails Enum.Parse and lands in the catch.
-                NZDebug.logLevel = (NZDebugLevel)Enum.Parse(typeof(NZDebugLevel), (String)this[keyDebugLevel]);
+                // Parsed without regard to case, as the other constructor does.
+                NZDebug.logLevel = this.debugLevel;
             }
             catch (Exception e)
             {
@@ -165,14 +163,14 @@ namespace GalraLin.SDK
 
         /// <summary>
         /// Returns the stored market with its first letter lowercased, for example "GooglePlay"
-        /// becomes "googlePlay". It throws if the market is missing or empty.
+        /// becomes "googlePlay". A missing or empty market is returned as it is.
         /// </summary>
         public String market
         {
             get
             {
                 String market = this.GetValueOrDefault<String, String>(keyMarket, null);
-                return market.Substring(0, 1).ToLower() + market.Substring(1);
+                return String.IsNullOrEmpty(market) ? market : market.Substring(0, 1).ToLower() + market.Substring(1);
             }
         }
 

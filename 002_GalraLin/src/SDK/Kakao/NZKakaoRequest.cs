@@ -7,7 +7,7 @@ namespace GalraLin.SDK.Kakao
     /// <summary>
     /// Kakao 서버에 대한 HTTP 요청을 처리하기 위한 helper 함수들의 집합 클래스입니다.
     /// </summary>
-    internal class NZKakaoRequest
+    public class NZKakaoRequest
     {
         static readonly string uri = "https://game-kapi.kakao.com/";
 

@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using GalraLin.Common;
 
 namespace GalraLin.SDK.Kakao
@@ -72,7 +75,12 @@ namespace GalraLin.SDK.Kakao
 
         public Dictionary<string, string> properties 
         {
-            get { return this.GetValueOrDefault<string, Dictionary<string, string>>(keyProperties); }
+            get
+            {
+                // The JSON reader gives Dictionary<string, object>; each value is handed on as a string.
+                Dictionary<string, object> dic = this.GetValueOrDefault<string, Dictionary<string, object>>(keyProperties);
+                return dic == null ? null : dic.ToDictionary(p => p.Key, p => Convert.ToString(p.Value, CultureInfo.InvariantCulture));
+            }
         }
 
         public bool isMsgBlocked
