@@ -56,6 +56,18 @@ namespace GalraLin.Tests
             var read = Load(NZMessage.NZMessageState.Read, NZMessage.PageKeyInit, 10).page.messages;
             Assert.True(read.Single(m => m.messageId == "m4").readTime > 0);
 
+            // A delete that cannot reach the server leaves the message as it was.
+            NZApplication.Pause();
+            NZApplication.SetConfiguration(new Dictionary<string, object> { { "sessionUrl", "ws://127.0.0.1:1/session" } });
+            try
+            {
+                Assert.Equal(NZResult.NZResultCode.NetworkFailure, Sdk.Wait(cb => NZMessage.DeleteMessages(unread.Skip(2).ToList(), cb)).code);
+                Assert.Equal(NZMessage.NZMessageState.Unread, unread[2].state);
+            }
+            finally
+            {
+                NZApplication.SetConfiguration(new Dictionary<string, object> { { "sessionUrl", Sdk.Server.SessionUrl } });
+            }
             Assert.Equal(4000, Sdk.Wait(cb => NZMessage.DeleteMessages(new List<NZMessage>(), cb)).code);
             Assert.Equal(4000, Sdk.Wait(cb => NZMessage.MarkAsReadMessages(null, cb)).code);
         }

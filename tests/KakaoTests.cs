@@ -42,7 +42,7 @@ namespace GalraLin.Tests
             Assert.Equal(3, page.totalCount);
             Assert.Equal(new[] { "f-1", "f-2" }, System.Linq.Enumerable.Select(page.friendInfos, f => f.uuid));
             Assert.False(page.friendInfos[0].isAppRegistered);
-            Assert.Equal(("Friend 1", 6001L), (page.friendInfos[0].profileNickname, page.friendInfos[0].serviceUserId));
+            Assert.Equal(("Friend 1", 6001L, 7001L), (page.friendInfos[0].profileNickname, page.friendInfos[0].serviceUserId, page.friendInfos[0].id));
             Assert.Equal("f-3", Sdk.Wait<NZKakaoFriendsResponse>(cb => NZKakaoGameAPI.RequestInvitableFriends(2, 2, cb)).value.friendInfos[0].uuid);
         }
 

@@ -107,13 +107,15 @@ namespace GalraLin.Tests
         [Fact]
         public void ObjectReadsConvertNumbersAndFallBack()
         {
-            var obj = new NZObject<string, object>(new Dictionary<string, object> { { "n", 7L }, { "i", 3 }, { "s", "text" }, { "e", "READ" } });
+            var obj = new NZObject<string, object>(new Dictionary<string, object> { { "n", 7L }, { "i", 3 }, { "s", "text" }, { "e", "READ" }, { "none", null } });
             Assert.Equal(7, obj.GetValueOrDefault<string, int>("n"));
             Assert.Equal(3L, obj.GetValueOrDefault<string, long>("i"));
             Assert.Equal(-1, obj.GetValueOrDefault("missing", -1));
             Assert.Null(obj.GetValueOrDefault<string, List<object>>("s"));
             Assert.Equal(NZMessage.NZMessageState.Read, obj.GetValueOrDefault("e", NZMessage.NZMessageState.Expired));
             Assert.Equal(NZMessage.NZMessageState.Expired, obj.GetValueOrDefault("s", NZMessage.NZMessageState.Expired));
+            Assert.True(obj.GetValueOrDefault("none", true));
+            Assert.Equal(NZMessage.NZMessageState.Expired, obj.GetValueOrDefault("none", NZMessage.NZMessageState.Expired));
         }
 
         [Fact]

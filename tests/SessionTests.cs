@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 
+using GalraLin.Common;
+using GalraLin.Internal;
 using GalraLin.SDK;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -56,6 +58,7 @@ namespace GalraLin.Tests
             Sdk.SignIn();
             var heard = new List<Dictionary<string, object>>();
             Action<Dictionary<string, object>> listener = heard.Add;
+            NZSession.UnregisterOnlinPushListener(listener);
             NZSession.RegisterOnlinePushListener(listener);
             try
             {
@@ -81,9 +84,16 @@ namespace GalraLin.Tests
             var states = new List<NZGameServerConnectionState>();
             Action<NZGameServerConnectionState, NZResult> connection = (state, result) => states.Add(state);
             RegisterGameServerConnectionListener(connection);
+            var lines = new List<string>();
+            var (output, debug, level) = (NZPlatform.LogOutput, NZPlatform.LogDebug, NZDebug.logLevel);
             try
             {
+                NZPlatform.LogOutput = NZPlatform.LogDebug = line => { lock (lines) lines.Add(line); };
+                NZDebug.logLevel = NZConfiguration.NZDebugLevel.Verbose;
                 Sdk.SignIn();
+                (NZPlatform.LogOutput, NZPlatform.LogDebug, NZDebug.logLevel) = (output, debug, level);
+                // The game server's prerequest carries the app secret: it stays out of the log.
+                lock (lines) Assert.DoesNotContain(lines, line => line.Contains(Uri.EscapeDataString("\"" + Valrinor.Stubs.PlatformServer.AppSecret + "\"")));
                 Assert.Equal(new[] { NZGameServerConnectionState.Connected }, states);
                 Sdk.Pump(() => GalraLin.Internal.NZGameServerSession.instance.session.isAuthorized);
 
@@ -97,12 +107,17 @@ namespace GalraLin.Tests
                 Sdk.Pump(() => messages.Count == 1);
                 Assert.Equal("game://room/turn 2", messages[0]);
 
+                // A request made while the game session is closed times out.
+                NZGameServerSession.instance.Disconnect();
+                Assert.Equal(2001, Sdk.Wait<Dictionary<string, object>>(cb => Request("game://room/join", null, null, 5, cb)).result.code);
+
                 Sdk.SignOut();
                 Assert.Equal(NZGameServerConnectionState.Disconnected, states[states.Count - 1]);
                 Assert.Equal(3002, Sdk.Wait<Dictionary<string, object>>(cb => Request("game://room/join", null, null, 5, cb)).result.code);
             }
             finally
             {
+                (NZPlatform.LogOutput, NZPlatform.LogDebug, NZDebug.logLevel) = (output, debug, level);
                 UnregisterGameServerConnectionListener(connection);
                 UseGameFramework(false);
             }

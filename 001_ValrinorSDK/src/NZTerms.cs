@@ -32,9 +32,12 @@ namespace Valrinor.SDK
                     return new Dictionary<string, object>();
                 }, (code, description, contents) =>
                 {
-                    // Unconditional cast: a failed request or missing "hasNewTerms" throws rather
-                    // than returning false.
-                    return (bool)contents["hasNewTerms"];
+                    // A failed request or a missing "hasNewTerms" reads as false.
+                    if (code == NZResult.NZResultCode.Success && contents != null && contents.ContainsKey("hasNewTerms"))
+                    {
+                        return (bool)contents["hasNewTerms"];
+                    }
+                    return false;
                 }).Acquire(false).content;
             }
         }
@@ -47,8 +50,12 @@ namespace Valrinor.SDK
                     return new Dictionary<string, object>();
                 }, (code, description, contents) =>
                 {
-                    // Like hasNewTerms, this assumes success and a string under "termsVersion".
-                    return (string)contents["termsVersion"];
+                    // Like hasNewTerms, a failed request or a missing "termsVersion" reads as null.
+                    if (code == NZResult.NZResultCode.Success && contents != null && contents.ContainsKey("termsVersion"))
+                    {
+                        return (string)contents["termsVersion"];
+                    }
+                    return null;
                 }).Acquire(false).content;
             }
         }

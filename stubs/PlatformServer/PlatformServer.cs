@@ -156,7 +156,7 @@ namespace Valrinor.Stubs
         };
 
         public List<JObject> KakaoFriends { get; } = Enumerable.Range(1, 5).Select(i => new JObject {
-            ["uuid"] = "f-" + i, ["service_user_id"] = 6000L + i, ["app_registered"] = i > 3, ["profile_nickname"] = "Friend " + i,
+            ["id"] = 7000L + i, ["uuid"] = "f-" + i, ["service_user_id"] = 6000L + i, ["app_registered"] = i > 3, ["profile_nickname"] = "Friend " + i,
             ["profile_thumbnail_image"] = "http://127.0.0.1/t/f" + i + ".png", ["talk_os"] = "android", ["allow_msg"] = true }).ToList();
 
         (int, JToken) Kakao(string api, string authorization, JObject body)

@@ -39,9 +39,9 @@ namespace GalraLin.Common
     static NZDebug() {
         Instance.useUnityLog = true;
         if (Instance.useUnityLog) {
-            __prefixEnter		= "<color=cyon>[ENTER]</color> ";
-            __prefixLeave		= "<color=cyon>[LEAVE]</color> ";
-            __prefixCallback	= "<color=cyon>[CALLBACK]</color> ";
+            __prefixEnter		= "<color=cyan>[ENTER]</color> ";
+            __prefixLeave		= "<color=cyan>[LEAVE]</color> ";
+            __prefixCallback	= "<color=cyan>[CALLBACK]</color> ";
 
             // Each format keeps only argument {2}, the message; the time {0} and thread id {1} are
             // passed but dropped. Add them to the format to show them.

@@ -124,6 +124,8 @@ namespace GalraLin.Common
 						if (webException.Response is HttpWebResponse) errCode = (int)((HttpWebResponse)webException.Response).StatusCode;
 						else if (webException.Status == WebExceptionStatus.Timeout) errCode = 2001;
 						else if (webException.Status == WebExceptionStatus.ConnectFailure) errCode = 1001;
+						// An error response is closed once its status is read.
+						if (webException.Response != null) webException.Response.Close();
 					}
 					NZCore.instance.asyncManager.QueueOnMainThread(() =>
 					{

@@ -21,9 +21,9 @@ namespace GalraLin.Common
 					string data = File.ReadAllText (confPath);
 					NZDebug.Verbose (data);
 					var json = NZJson.JsonToObject<Dictionary<string,object>> (data);
-					// Every value must be a string, or the cast throws. The new value is then not
-					// saved.
-					conf = json.ToDictionary (x => x.Key, y => (string)y.Value);
+					// An empty or corrupt file starts afresh, and a value that is not a string reads
+					// as null, so the new value is still saved.
+					if (json != null) conf = json.ToDictionary (x => x.Key, y => y.Value as string);
 					NZDebug.Verbose ((conf == null).ToString ());
 				}
 				conf [key] = value;
@@ -44,8 +44,8 @@ namespace GalraLin.Common
 			{
 				string data = File.ReadAllText (confPath);
 				var json = NZJson.JsonToObject<Dictionary<string,object>> (data);
-				var conf = json.ToDictionary (x => x.Key, y => (string)y.Value);
-				// A missing key, a bad file or a non-string value all return def.
+				var conf = json.ToDictionary (x => x.Key, y => y.Value as string);
+				// A missing key or a bad file returns def; a value that is not a string reads as null.
 				return conf [key];
 			}
 			catch (Exception)

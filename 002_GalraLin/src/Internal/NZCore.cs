@@ -352,11 +352,11 @@ namespace GalraLin.Internal
         public void Resume(Action<NZResult> callback)
         {
             NZDebug.Verbose("NZCore::Resume()");
-            // Nothing to resume: success is reported as Success. The callback is called
-            // without a null check, which SendPing relies on passing null only when authorized.
+            // Nothing to resume: success is reported as Success. SendPing passes a null callback,
+            // and the player may have signed out before its Resume runs.
             if (account == null || !instance.isAuthorized) 
             {
-                callback(new NZResult(NZResult.NZResultCode.Success, ""));
+                if (callback != null) callback(new NZResult(NZResult.NZResultCode.Success, ""));
                 return;
             }
             if (account.idpCode.Equals(NZAccount.NZIdpCode.Device)) {
@@ -511,7 +511,7 @@ namespace GalraLin.Internal
             }
 
             // The interval goes back to milliseconds for the request, so 120.0f becomes 120000.
-            NZSessionRequest request = NZSessionRequest.HeartbeatRequest(_authData, _heartbeatSequence, (long)(_heartbeatInterval * 1000));
+            NZSessionRequest request = NZSessionRequest.HeartbeatRequest(_authData, _heartbeatSequence++, (long)(_heartbeatInterval * 1000));
             // The callback is null, so a failed heartbeat is not reported to content code.
             // SendRequest still tries to resume the session if the connection is closed.
             SendRequest(request, null);   // 컨텐츠에 Heartbeat 결과를 전파하지 않는다

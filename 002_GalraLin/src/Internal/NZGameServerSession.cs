@@ -74,7 +74,7 @@ namespace GalraLin.Internal
             request.transactionNo = 12345678; 
             var prereq = request.EncodedRequestString();
             
-            NZDebug.Verbose(prereq);
+            NZDebug.Verbose("NZGameServer::Connect prereq : " + request.uri);
             
             // Replaces any existing session reference without closing it, so call Disconnect
             // before reconnecting.
@@ -130,8 +130,8 @@ namespace GalraLin.Internal
                     // 권한이 있을 때
                     NZCore.instance.asyncManager.RunAsync(() =>
                     {
-                        // Throws if Connect has never been called, since session is still null.
-                        if (session.IsOpened())
+                        // A session that was never connected, or was disconnected, counts as not open.
+                        if (session != null && session.IsOpened())
                         {
                             // 세션에서 요청
                             session.Send(request, callback);
@@ -151,7 +151,7 @@ namespace GalraLin.Internal
                                 {
                                     callback(new NZResult(2001, "GameServer::Timeout"), new Dictionary<string, object>());
                                 }
-                                else if(session.IsOpened() == false)
+                                else if(session == null || session.IsOpened() == false)
                                     NZCore.instance.RunOnMainThread(action);
                                 else 
                                     session.Send(request, callback);
@@ -204,7 +204,7 @@ namespace GalraLin.Internal
             {
                 NZDebug.Verbose("NZGameServerSession::SendPing");
 
-                if (session.IsOpened() == true)
+                if (session != null && session.IsOpened() == true)
                     session.SendPing();
 
             });

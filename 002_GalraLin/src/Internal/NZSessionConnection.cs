@@ -53,7 +53,8 @@ namespace GalraLin.Internal
 
         public void Open(string serverAddress, Action<NZResult> callback)
         {
-            NZDebug.Verbose("NZSessionConnection::Open : " + serverAddress);
+            // The query is left out: a game session's carries the app secret and the access token.
+            NZDebug.Verbose("NZSessionConnection::Open : " + serverAddress.Split('?')[0]);
 
             // If the connection is already open, the caller gets 200 at once on the calling thread
             // and no new socket is made.
@@ -84,7 +85,9 @@ namespace GalraLin.Internal
                     ws.SslConfiguration.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
 
                 ws.Log.Output = (a, b) => NZDebug.Verbose(a.Message);
-                ws.Log.Level = LogLevel.Trace;
+                // A game session's handshake request carries the app secret and the access token,
+                // so it is not traced.
+                ws.Log.Level = isGameSession ? LogLevel.Info : LogLevel.Trace;
                 // ConnectAsync is not supported on .NET, so Connect runs off the calling thread.
                 WebSocket socket = ws;
                 NZCore.instance.asyncManager.RunAsync(() => socket.Connect());
@@ -222,8 +225,9 @@ namespace GalraLin.Internal
                 if (uri.Equals(keyOnlinePushMessageUri_v1, StringComparison.OrdinalIgnoreCase) || uri.Equals(keyOnlinePushMessageUri_v2, StringComparison.OrdinalIgnoreCase))
                 {
                     // Each listener is posted on its own and wrapped in its own try, so one
-                    // listener throwing does not stop the others.
-                    foreach (OnlineReceiveListener listener in onlinePushListenerList)
+                    // listener throwing does not stop the others. A copy of the list is walked, as
+                    // the main thread may add or remove listeners meanwhile.
+                    foreach (OnlineReceiveListener listener in onlinePushListenerList.ToArray())
                         NZCore.instance.RunOnMainThread(() =>
                         {
                             if (listener != null)

@@ -17,6 +17,7 @@ namespace GalraLin.Internal
         private Action<NZResult, Dictionary<string, object>> _callback;
         private Timer _timer;
         private Action<NZTransaction> _timeoutHandler;
+        private static readonly Random _random = new Random();
 
         /// <summary>
         /// The transaction number is written back onto the request, so the request and the
@@ -37,10 +38,10 @@ namespace GalraLin.Internal
             }
             else
             {
-                // Seeded from the clock ticks modulo int.MaxValue; Next() returns 0 to
-                // int.MaxValue - 1, so after the increment the number is in 1..int.MaxValue and
-                // never 0.
-                _transactionNo =  (new Random(Convert.ToInt32(DateTime.Now.Ticks % int.MaxValue)).Next());
+                // One generator for all transactions, so two made in the same clock tick no longer
+                // share a seed and a number. Next() returns 0 to int.MaxValue - 1, so after the increment
+                // the number is in 1..int.MaxValue and never 0.
+                lock (_random) _transactionNo = _random.Next();
                 _transactionNo++;
                 request.transactionNo = _transactionNo;                
             }

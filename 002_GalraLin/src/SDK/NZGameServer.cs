@@ -41,9 +41,7 @@ namespace GalraLin.SDK
 			// Uses a separate game-server session rather than NZCore's request path. Only
 			// authorization is checked here, not the uri, header or body.
 			NZGameServerSession.instance.SendRequest (new NZSessionRequest(uri, header, body), (result, content) => {
-				// There is no null check here, unlike the SDK calls, so a null callback throws
-				// when the response arrives.
-				callback(result, content);
+				if (callback != null) callback(result, content);
 			});
 		}
 

@@ -21,14 +21,13 @@ namespace GalraLin.SDK
 			NZCore.instance.SendRequest(sessionRequest, (result, content) =>
 			{
 				try {
-					// The local messages are marked Deleted before the result is checked, so they
-					// change even when the server call fails.
-					foreach (var message in messages)
-					{
-						message.state = NZMessageState.Deleted;
-					}
+					// The local messages are marked Deleted only when the server deleted them.
 					if (result.isSuccess)
 					{
+						foreach (var message in messages)
+						{
+							message.state = NZMessageState.Deleted;
+						}
 						NZDebug.Debug("NZMessage::DeleteMessages result : " + result.ToString());
 					}
 					else
@@ -39,7 +38,6 @@ namespace GalraLin.SDK
 				catch (Exception ex)
 				{
 					NZDebug.Exception(ex);
-					// The change to Deleted is not undone when an exception is reported here.
 					result = new NZResult(4001, ex.ToString());
 				}
 				if (callback != null) { callback(result); }

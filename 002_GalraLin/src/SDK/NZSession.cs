@@ -34,16 +34,20 @@ namespace GalraLin.SDK {
                 listener.Invoke(message);
             };
 
-            // Registering the same listener again replaces its map entry, but the older wrapper
-            // stays registered with the connection.
+            // Registering the same listener again replaces its map entry and its older wrapper.
+            Action<string, Dictionary<string, object>> oldHandler;
+            if (listenerPair.TryGetValue(listener, out oldHandler))
+                NZCore.instance.sessionConnection.RemoveOnlinePushListener(oldHandler);
             listenerPair[listener] = handler;
             NZCore.instance.sessionConnection.AddOnlinePushListener(handler);
 		}
 
 		public static void UnregisterOnlinPushListener(Action<Dictionary<string, object>> listener) {
-            // The indexer throws if the listener was never registered. The map entry is left in
-            // place after removal.
-            Action<string, Dictionary<string, object>> listener2 = listenerPair[listener];
+            // A listener that was never registered is ignored. The map entry goes with it.
+            Action<string, Dictionary<string, object>> listener2;
+            if (listenerPair == null || !listenerPair.TryGetValue(listener, out listener2))
+                return;
+            listenerPair.Remove(listener);
 			NZCore.instance.sessionConnection.RemoveOnlinePushListener(listener2);
 		}
 	}

@@ -31,7 +31,10 @@ namespace GalraLin.SDK
 						// long from JSON), which a direct unbox would reject; Convert handles
 						// that. Convert can still throw OverflowException or FormatException,
 						// which are not caught here.
-						if (typeof(TReturn) == typeof(System.Int64))
+						// A key that holds null, as a null JSON field does, reads as the default.
+						if (value == null)
+							result = defaultValue;
+						else if (typeof(TReturn) == typeof(System.Int64))
 							result = (TReturn)(object)Convert.ToInt64(value);
 						else if (typeof(TReturn) == typeof(System.Int32))
 							result = (TReturn)(object)Convert.ToInt32(value);
@@ -42,8 +45,6 @@ namespace GalraLin.SDK
 					}
 					catch (InvalidCastException)
 					{
-						// Throws NullReferenceException if the stored value is null and the cast
-						// to a value type fails.
 						NZDebug.Debug("InvalidCasting : " + key.ToString() + " / " + value.ToString() + " / " + value.GetType().Name + " -> " + typeof(TReturn).Name);
 						return defaultValue;
 					}

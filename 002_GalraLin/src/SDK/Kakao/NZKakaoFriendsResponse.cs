@@ -72,9 +72,11 @@ namespace GalraLin.SDK.Kakao
         /// </summary>
         public static NZKakaoFriendInfo CreateFromRawData(Dictionary<string, object> raw)
         {
-            // "id" and "playerId" are not copied, so friends built here read the default for both.
+            // "playerId" is processed locally and is not copied, so friends built here read the
+            // default for it.
             Dictionary<string, object> newDic = new Dictionary<string, object>()
             {
+                { keyId, GetRawValue(raw, "id") },
                 { keyUuid, GetRawValue(raw, "uuid") },
                 { keyServiceUserId, GetRawValue(raw, "service_user_id") },
                 { keyAppRegistered, GetRawValue(raw, "app_registered") },
