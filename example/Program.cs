@@ -1,7 +1,7 @@
 // Plays the game engine's part against the platform stand-in (stubs/PlatformServer) at the port
 // given as the first argument: shared data and log hooks, the service addresses, Notify(Enable),
 // Notify(Update) while it waits, Start, a device sign-in, a score and the rankings through the
-// engine-facing API (001), and Notify(Quit).
+// engine-facing API (ValrinorSDK), and Notify(Quit).
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -15,7 +15,7 @@ using Platform = GalraLin.SDK;
 
 namespace GalraLin.Tests
 {
-    /// <summary>The engine-facing API (001) and its Kakao in-game add-on (003), through InterfaceBroker.</summary>
+    /// <summary>The engine-facing API (ValrinorSDK) and its Kakao in-game add-on (ValrinorSDKKakaoIngame), through InterfaceBroker.</summary>
     public class EngineApiTests
     {
         /// <summary>A blocking form, run on a worker while the test pumps the main thread.</summary>
