@@ -22,7 +22,7 @@ namespace Valrinor.SDK
                 {
                     // A success without "deepLinkUrl" still yields null, so a null content does
                     // not by itself mean the view failed.
-                    if (code == (int)NZResult.NZResultCode.Success && content.ContainsKey("deepLinkUrl")) return (string)content["deepLinkUrl"];
+                    if (code == NZResult.NZResultCode.Success && content.ContainsKey("deepLinkUrl")) return (string)content["deepLinkUrl"];
                     return null;
                 }, null, callback);
             }
@@ -72,7 +72,7 @@ namespace Valrinor.SDK
                     },
                                           (code, description, content) =>
                                           {
-                                              if (code == (int)NZResult.NZResultCode.Success && content.ContainsKey("deepLinkUrl")) return (string)content["deepLinkUrl"];
+                                              if (code == NZResult.NZResultCode.Success && content.ContainsKey("deepLinkUrl")) return (string)content["deepLinkUrl"];
                                               return null;
                                           }, null, callback);
             }
@@ -107,7 +107,7 @@ namespace Valrinor.SDK
                     },
                                           (code, description, content) =>
                                           {
-                                              if (code == (int)NZResult.NZResultCode.Success && content.ContainsKey("deepLinkUrl")) return (string)content["deepLinkUrl"];
+                                              if (code == NZResult.NZResultCode.Success && content.ContainsKey("deepLinkUrl")) return (string)content["deepLinkUrl"];
                                               return null;
                                           }, null, callback);
             }
@@ -135,7 +135,7 @@ namespace Valrinor.SDK
                     },
                                           (code, description, content) =>
                                           {
-                                              if (code == (int)NZResult.NZResultCode.Success && content.ContainsKey("deepLinkUrl")) return (string)content["deepLinkUrl"];
+                                              if (code == NZResult.NZResultCode.Success && content.ContainsKey("deepLinkUrl")) return (string)content["deepLinkUrl"];
                                               return null;
                                           }, null, callback);
             }

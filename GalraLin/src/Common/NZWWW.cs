@@ -7,6 +7,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 
 using GalraLin.Internal;
+using GalraLin.SDK;
 
 namespace GalraLin.Common
 {
@@ -115,15 +116,15 @@ namespace GalraLin.Common
 				catch (Exception e)
 				{
 					NZDebug.Exception(e);
-					// Made-up codes: 9999 for unknown errors, 2001 for a timeout, 1001 for a
-					// connect failure. A real HTTP error response gives its own status code.
-					int errCode = 9999;
+					// NZResult's codes stand for an unknown error, a timeout and a connect failure.
+					// A real HTTP error response gives its own status code.
+					int errCode = NZResult.NZResultCode.Failure;
 					if (e is WebException)
 					{
 						var webException = e as WebException;
 						if (webException.Response is HttpWebResponse) errCode = (int)((HttpWebResponse)webException.Response).StatusCode;
-						else if (webException.Status == WebExceptionStatus.Timeout) errCode = 2001;
-						else if (webException.Status == WebExceptionStatus.ConnectFailure) errCode = 1001;
+						else if (webException.Status == WebExceptionStatus.Timeout) errCode = NZResult.NZResultCode.ServerTimeout;
+						else if (webException.Status == WebExceptionStatus.ConnectFailure) errCode = NZResult.NZResultCode.NetworkFailure;
 						// An error response is closed once its status is read.
 						if (webException.Response != null) webException.Response.Close();
 					}
@@ -142,14 +143,14 @@ namespace GalraLin.Common
 		{
 			_Request(url, method, headerDic, bodyDic, (int code, string body) =>
 			{
-				if (code == 2001) // timeout
+				if (code == NZResult.NZResultCode.ServerTimeout)
 				{
 					NZWWW._Request(url, method, headerDic, bodyDic, (int code2, string body2) => {
-						callback(code2 == 200, body2);
+						callback(code2 == NZResult.NZResultCode.Success, body2);
 					});
 				}
 				else
-					callback(code == 200, body);
+					callback(code == NZResult.NZResultCode.Success, body);
 			});
 		}
 
@@ -160,7 +161,7 @@ namespace GalraLin.Common
 		{
 			_Request(url, method, headerDic, bodyDic, (int code, string body) =>
 			{
-				if (code == 2001) // timeout
+				if (code == NZResult.NZResultCode.ServerTimeout)
 				{
 					NZWWW._Request(url, method, headerDic, bodyDic, (int code2, string body2) => {
 						callback(code2, body2);

@@ -103,7 +103,7 @@ namespace GalraLin.Internal
                 {
                     // Reported with status 200 because the disconnect was requested locally, not
                     // caused by an error.
-                    this.connectionListener(NZGameServerConnectionState.Disconnected, new NZResult(200, ""));
+                    this.connectionListener(NZGameServerConnectionState.Disconnected, new NZResult(NZResult.NZResultCode.Success, ""));
                 }
             }
         }
@@ -119,7 +119,7 @@ namespace GalraLin.Internal
             if(NZGameServerSession.isEnabled == false)
             {
                 // 컨넥션이 꺼져 있는 경우 - 그대로 결과값 처리해서 반환
-                callback(new NZResult(4001,
+                callback(new NZResult(NZResult.NZResultCode.ClientException,
                     "GameServer not enabled"), new Dictionary<string, object>());
             }
             else
@@ -149,7 +149,7 @@ namespace GalraLin.Internal
                                 // 5초 채우면 실패
                                 if (Environment.TickCount - startTick >= 5000)
                                 {
-                                    callback(new NZResult(2001, "GameServer::Timeout"), new Dictionary<string, object>());
+                                    callback(new NZResult(NZResult.NZResultCode.ServerTimeout, "GameServer::Timeout"), new Dictionary<string, object>());
                                 }
                                 else if(session == null || session.IsOpened() == false)
                                     NZCore.instance.RunOnMainThread(action);

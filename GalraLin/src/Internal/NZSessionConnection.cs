@@ -59,7 +59,7 @@ namespace GalraLin.Internal
             // If the connection is already open, the caller gets 200 at once on the calling thread
             // and no new socket is made.
             if (IsOpened())
-                callback(new NZResult(200));
+                callback(new NZResult(NZResult.NZResultCode.Success));
             else
             {
                 System.Net.ServicePointManager.ServerCertificateValidationCallback += ins_RemoteCertificateValidationCallback;
@@ -119,7 +119,7 @@ namespace GalraLin.Internal
 
                     NZCore.instance.asyncManager.QueueOnMainThread(() =>
                     {
-                        callback(new NZResult(1001));
+                        callback(new NZResult(NZResult.NZResultCode.NetworkFailure));
                     });
                 }
             }
@@ -173,7 +173,7 @@ namespace GalraLin.Internal
                         {
                             // Pending callers get the same 2001 code a timeout produces, with null
                             // content, unlike a timeout, which passes a txNo entry.
-                            callback(new NZResult(2001), null);
+                            callback(new NZResult(NZResult.NZResultCode.ServerTimeout), null);
                         }
                         catch (Exception e)
                         {
@@ -200,7 +200,7 @@ namespace GalraLin.Internal
 
                     NZCore.instance.asyncManager.QueueOnMainThread(() =>
                     {
-                        callback(new NZResult(200, ""));
+                        callback(new NZResult(NZResult.NZResultCode.Success, ""));
                     });
                 }
                 else
@@ -255,7 +255,7 @@ namespace GalraLin.Internal
                             {
                                 // JSON numbers come back as Int64, so status and txNo are unboxed
                                 // as Int64 first and then narrowed.
-                                if ((Int64)body["status"] == 200)
+                                if ((Int64)body["status"] == NZResult.NZResultCode.Success)
                                 {
                                     isAuthorized = true;
                                     NZDebug.Debug("NZGameSession::Authorized");
@@ -344,7 +344,7 @@ namespace GalraLin.Internal
 
                     NZCore.instance.asyncManager.QueueOnMainThread(() =>
                     {
-                        cb(new NZResult(1001, errorEventArgs.Message.ToString()));
+                        cb(new NZResult(NZResult.NZResultCode.NetworkFailure, errorEventArgs.Message.ToString()));
                     });
                 }
             }
@@ -420,7 +420,7 @@ namespace GalraLin.Internal
                                 Dictionary<string, object> content = new Dictionary<string, object>();
                                 content.Add("txNo", (Int32)txNo);
 
-                                callback(new NZResult(2001), content);
+                                callback(new NZResult(NZResult.NZResultCode.ServerTimeout), content);
                             }
                             catch (Exception e)
                             {

@@ -11,10 +11,10 @@ namespace GalraLin.SDK
 		{
 			// Checks authorization before the coupon code, so an unauthorized caller with an empty
 			// code gets 3002, not 4000.
-			if (NZCore.instance.AssertCallback<NZResult> (NZCore.instance.isAuthorized, new NZResult (3002), callback))
+			if (NZCore.instance.AssertCallback<NZResult> (NZCore.instance.isAuthorized, new NZResult (NZResult.NZResultCode.NotAuthorized), callback))
 				return;
 
-			if (NZCore.instance.AssertCallback<NZResult> (!string.IsNullOrEmpty (couponCode), new NZResult (4000, "couponCode is invalid"), callback))
+			if (NZCore.instance.AssertCallback<NZResult> (!string.IsNullOrEmpty (couponCode), new NZResult (NZResult.NZResultCode.InvalidParameter, "couponCode is invalid"), callback))
 				return;
 
 			NZSessionRequest request = NZSessionRequest.UseCouponRequest(couponCode);
@@ -30,7 +30,7 @@ namespace GalraLin.SDK
 				catch (Exception e)
 				{
 					NZDebug.Exception(e);
-					result = new NZResult(4001, e.ToString());
+					result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
 				}
 			
 				// Runs after the try/catch, so the message is replaced by the coupon-specific text

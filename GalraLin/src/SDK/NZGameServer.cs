@@ -35,7 +35,7 @@ namespace GalraLin.SDK
 			NZDebug.Verbose ("NZGameServer::Request : " + uri);
 			// A null response argument is passed to the callback when the player is not
 			// authorized.
-			if (NZCore.instance.AssertCallback<NZResult, Dictionary<string, object>> (NZCore.instance.isAuthorized, new NZResult (3002), null, callback))
+			if (NZCore.instance.AssertCallback<NZResult, Dictionary<string, object>> (NZCore.instance.isAuthorized, new NZResult (NZResult.NZResultCode.NotAuthorized), null, callback))
 				return;
 
 			// Uses a separate game-server session rather than NZCore's request path. Only

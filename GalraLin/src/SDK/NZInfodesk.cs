@@ -319,7 +319,7 @@ namespace GalraLin.SDK {
                     NZDebug.Exception (exp);
                     // The callback still runs after an exception, with 4001 and the exception text
                     // in place of the server result.
-                    result = new NZResult (4001, exp.ToString ());
+                    result = new NZResult (NZResult.NZResultCode.ClientException, exp.ToString ());
                 }
 
                 if (callback != null)

@@ -116,10 +116,10 @@ namespace GalraLin.SDK
 
 		public static void ReportScore(string leaderboardId, long score, Action<NZResult> callback)
 		{
-			if(NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(3002),callback))
+			if(NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized),callback))
 				return;
 
-			if(NZCore.instance.AssertCallback<NZResult>(!string.IsNullOrEmpty(leaderboardId), new NZResult(4000, "leaderboardId is invalid"),callback))
+			if(NZCore.instance.AssertCallback<NZResult>(!string.IsNullOrEmpty(leaderboardId), new NZResult(NZResult.NZResultCode.InvalidParameter, "leaderboardId is invalid"),callback))
 				return;
 			
 			NZSessionRequest request = NZSessionRequest.ReportScoreRequest(NZCore.instance.authData, leaderboardId, score);
@@ -135,7 +135,7 @@ namespace GalraLin.SDK
 				catch (Exception e)
 				{
 					NZDebug.Exception(e);
-					result = new NZResult(4001, e.ToString());
+					result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
 				}
 
 				if(callback != null)
@@ -149,7 +149,7 @@ namespace GalraLin.SDK
 		/// </summary>
 		public static void SaveRankingProperty(string key, string value, Action<NZResult> callback)
 		{
-			if(NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(3002),callback))
+			if(NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized),callback))
 				return;
 			
 			NZAuthData authData = NZCore.instance.authData;
@@ -168,7 +168,7 @@ namespace GalraLin.SDK
 				catch (Exception e)
 				{
 					NZDebug.Exception(e);
-					result = new NZResult(4001, e.ToString());
+					result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
 				}
 
 				if(callback != null)
@@ -181,7 +181,7 @@ namespace GalraLin.SDK
 		/// </summary>
 		public static void SaveRankingProperties(Dictionary<string, object> properties, Action<NZResult> callback)
 		{
-			if(NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(3002),callback))
+			if(NZCore.instance.AssertCallback<NZResult>(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized),callback))
 				return;
 			
 			NZSessionRequest request = NZSessionRequest.PutProperty(NZCore.instance.authData, properties);
@@ -197,7 +197,7 @@ namespace GalraLin.SDK
 				catch (Exception e)
 				{
 					NZDebug.Exception(e);
-					result = new NZResult(4001, e.ToString());
+					result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
 				}
 
 				if(callback != null)
@@ -209,10 +209,10 @@ namespace GalraLin.SDK
 		public static void LoadMyRanking(string leaderboardId, Action<NZResult, NZMyRankingResponse> callback)
 		{
 			// The null response argument is what the callback receives if this check fails.
-			if(NZCore.instance.AssertCallback<NZResult, NZMyRankingResponse>(NZCore.instance.isAuthorized, new NZResult(3002), null, callback))
+			if(NZCore.instance.AssertCallback<NZResult, NZMyRankingResponse>(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), null, callback))
 				return;
 
-			if(NZCore.instance.AssertCallback<NZResult, NZMyRankingResponse>(!string.IsNullOrEmpty(leaderboardId), new NZResult(4000, "leaderboardId is invalid"), null, callback))
+			if(NZCore.instance.AssertCallback<NZResult, NZMyRankingResponse>(!string.IsNullOrEmpty(leaderboardId), new NZResult(NZResult.NZResultCode.InvalidParameter, "leaderboardId is invalid"), null, callback))
 				return;
 
 			// Season argument 0 asks for the current season. LoadMyLastSeasonRanking passes -1 for
@@ -245,7 +245,7 @@ namespace GalraLin.SDK
 				catch (Exception e)
 				{
 					NZDebug.Exception(e);
-					result = new NZResult(4001, e.ToString());
+					result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
 				}
 
 				if(callback != null)
@@ -256,10 +256,10 @@ namespace GalraLin.SDK
 		[ResponseId("")]
 		public static void LoadMyLastSeasonRanking(string leaderboardId, Action<NZResult, NZMyRankingResponse> callback)
 		{
-			if(NZCore.instance.AssertCallback<NZResult, NZMyRankingResponse>(NZCore.instance.isAuthorized, new NZResult(3002), null, callback))
+			if(NZCore.instance.AssertCallback<NZResult, NZMyRankingResponse>(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), null, callback))
 				return;
 			
-			if(NZCore.instance.AssertCallback<NZResult, NZMyRankingResponse>(!string.IsNullOrEmpty(leaderboardId), new NZResult(4000, "leaderboardId is invalid"), null, callback))
+			if(NZCore.instance.AssertCallback<NZResult, NZMyRankingResponse>(!string.IsNullOrEmpty(leaderboardId), new NZResult(NZResult.NZResultCode.InvalidParameter, "leaderboardId is invalid"), null, callback))
 				return;
 
 			// -1 selects the previous season, and the log lines below reuse the LoadMyRanking
@@ -286,7 +286,7 @@ namespace GalraLin.SDK
 				catch (Exception e)
 				{
 					NZDebug.Exception(e);
-					result = new NZResult(4001, e.ToString());
+					result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
 				}
 
 				if(callback != null)
@@ -297,10 +297,10 @@ namespace GalraLin.SDK
 		[ResponseId("")]
 		public static void LoadRankings(string leaderboardId, int beginRanking, int endRanking, Action<NZResult, NZRankingResponse> callback)
 		{
-			if(NZCore.instance.AssertCallback<NZResult, NZRankingResponse>(NZCore.instance.isAuthorized, new NZResult(3002), null, callback))
+			if(NZCore.instance.AssertCallback<NZResult, NZRankingResponse>(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), null, callback))
 				return;
 			
-			if(NZCore.instance.AssertCallback<NZResult, NZRankingResponse>(!string.IsNullOrEmpty(leaderboardId), new NZResult(4000, "leaderboardId is invalid"), null, callback))
+			if(NZCore.instance.AssertCallback<NZResult, NZRankingResponse>(!string.IsNullOrEmpty(leaderboardId), new NZResult(NZResult.NZResultCode.InvalidParameter, "leaderboardId is invalid"), null, callback))
 				return;
 			
 			// The begin and end rankings are passed as given, with no range check here.
@@ -332,7 +332,7 @@ namespace GalraLin.SDK
 				catch (Exception e)
 				{
 					NZDebug.Exception(e);
-					result = new NZResult(4001, e.ToString());
+					result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
 				}
 
 				if(callback != null)
@@ -343,10 +343,10 @@ namespace GalraLin.SDK
 		[ResponseId("")]
 		public static void LoadLastSeasonRankings(string leaderboardId, int beginRanking, int endRanking, Action<NZResult, NZRankingResponse> callback)
 		{
-			if(NZCore.instance.AssertCallback<NZResult, NZRankingResponse>(NZCore.instance.isAuthorized, new NZResult(3002), null, callback))
+			if(NZCore.instance.AssertCallback<NZResult, NZRankingResponse>(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), null, callback))
 				return;
 			
-			if(NZCore.instance.AssertCallback<NZResult, NZRankingResponse>(!string.IsNullOrEmpty(leaderboardId), new NZResult(4000, "leaderboardId is invalid"), null, callback))
+			if(NZCore.instance.AssertCallback<NZResult, NZRankingResponse>(!string.IsNullOrEmpty(leaderboardId), new NZResult(NZResult.NZResultCode.InvalidParameter, "leaderboardId is invalid"), null, callback))
 				return;
 			
 			// -1 selects the previous season. Other than that and the log text, this matches
@@ -376,7 +376,7 @@ namespace GalraLin.SDK
 				catch (Exception e)
 				{
 					NZDebug.Exception(e);
-					result = new NZResult(4001, e.ToString());
+					result = new NZResult(NZResult.NZResultCode.ClientException, e.ToString());
 				}
 
 				if(callback != null)

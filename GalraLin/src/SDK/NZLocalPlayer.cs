@@ -38,11 +38,11 @@ namespace GalraLin.SDK {
 		/// rather than sent.
 		/// </summary>
 		public void SaveCustomProperty(string key, string value, Action<NZResult> callback) {
-			if (NZCore.instance.AssertCallback (NZCore.instance.isAuthorized, new NZResult (3002), callback))
+			if (NZCore.instance.AssertCallback (NZCore.instance.isAuthorized, new NZResult (NZResult.NZResultCode.NotAuthorized), callback))
 				return;
-			if (NZCore.instance.AssertCallback (!string.IsNullOrEmpty (key), new NZResult (4000, "key is invalid"), callback))
+			if (NZCore.instance.AssertCallback (!string.IsNullOrEmpty (key), new NZResult (NZResult.NZResultCode.InvalidParameter, "key is invalid"), callback))
 				return;
-			if (NZCore.instance.AssertCallback (!string.IsNullOrEmpty (value), new NZResult (4000, "value is invalid"), callback))
+			if (NZCore.instance.AssertCallback (!string.IsNullOrEmpty (value), new NZResult (NZResult.NZResultCode.InvalidParameter, "value is invalid"), callback))
 				return;
 
 			var customProperties = new Dictionary<string, string> ();
@@ -57,9 +57,9 @@ namespace GalraLin.SDK {
 		/// A null map fails with 4000; an empty map is still sent to the server.
 		/// </summary>
 		public void SaveCustomProperties (Dictionary<string, string> properties, Action<NZResult> callback) {
-            if (NZCore.instance.AssertCallback (NZCore.instance.isAuthorized, new NZResult (3002), callback))
+            if (NZCore.instance.AssertCallback (NZCore.instance.isAuthorized, new NZResult (NZResult.NZResultCode.NotAuthorized), callback))
 				return;
-			if (NZCore.instance.AssertCallback (properties != null, new NZResult (4000, "customProperties is invalid"), callback))
+			if (NZCore.instance.AssertCallback (properties != null, new NZResult (NZResult.NZResultCode.InvalidParameter, "customProperties is invalid"), callback))
 				return;
 
             var request = NZSessionRequest.SaveCustomPropertiesRequest(NZCore.instance.authData, properties);
@@ -89,7 +89,7 @@ namespace GalraLin.SDK {
 					}
 				} catch (Exception exp) {
 					NZDebug.Exception (exp);
-					result = new NZResult (4001, exp.ToString ());
+					result = new NZResult (NZResult.NZResultCode.ClientException, exp.ToString ());
 				}
 
 				if (callback != null)

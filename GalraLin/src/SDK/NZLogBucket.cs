@@ -24,11 +24,11 @@ namespace GalraLin.SDK {
 		/// tag1 and tag2 are not checked and go to the request as given, even when null.
 		/// </summary>
 		public static void SendLog (string code, string tag1, string tag2, Dictionary<string, object> body, Action<NZResult> callback) {
-            if (NZCore.instance.AssertCallback (NZCore.instance.isAuthorized, new NZResult (3002), callback))
+            if (NZCore.instance.AssertCallback (NZCore.instance.isAuthorized, new NZResult (NZResult.NZResultCode.NotAuthorized), callback))
 				return;
-			if (NZCore.instance.AssertCallback (!string.IsNullOrEmpty (code), new NZResult (4000, "code is invalid"), callback))
+			if (NZCore.instance.AssertCallback (!string.IsNullOrEmpty (code), new NZResult (NZResult.NZResultCode.InvalidParameter, "code is invalid"), callback))
 				return;
-			if (NZCore.instance.AssertCallback (body != null, new NZResult (4000, "body is invalid"), callback))
+			if (NZCore.instance.AssertCallback (body != null, new NZResult (NZResult.NZResultCode.InvalidParameter, "body is invalid"), callback))
 				return;
             var request = NZSessionRequest.LogRequest(code, tag1, tag2, body);
 
@@ -40,7 +40,7 @@ namespace GalraLin.SDK {
 						NZDebug.Error ("NZLogBucket::SendLog result : " + result.ToString ());
 				} catch (Exception exp) {
 					NZDebug.Exception (exp);
-					result = new NZResult (4001, exp.ToString ());
+					result = new NZResult (NZResult.NZResultCode.ClientException, exp.ToString ());
 				}
 
 				if (callback != null)
@@ -52,9 +52,9 @@ namespace GalraLin.SDK {
 		/// eventData may be null; only eventId is required.
 		/// </summary>
 		public static void SendEventLog (string eventId, Dictionary<string, object> eventData, Action<NZResult> callback) {
-            if (NZCore.instance.AssertCallback (NZCore.instance.isAuthorized, new NZResult (3002), callback))
+            if (NZCore.instance.AssertCallback (NZCore.instance.isAuthorized, new NZResult (NZResult.NZResultCode.NotAuthorized), callback))
 				return;
-			if (NZCore.instance.AssertCallback (!string.IsNullOrEmpty (eventId), new NZResult (4000, "eventId is invalid"), callback))
+			if (NZCore.instance.AssertCallback (!string.IsNullOrEmpty (eventId), new NZResult (NZResult.NZResultCode.InvalidParameter, "eventId is invalid"), callback))
 				return;
 			var request = NZSessionRequest.EventLogRequest(eventId, eventData);
             NZCore.instance.SendRequest (request, (result, content) => {
@@ -65,7 +65,7 @@ namespace GalraLin.SDK {
 						NZDebug.Error ("NZLogBucket::SendEventLog result : " + result.ToString ());
 				} catch (Exception exp) {
 					NZDebug.Exception (exp);
-					result = new NZResult (4001, exp.ToString ());
+					result = new NZResult (NZResult.NZResultCode.ClientException, exp.ToString ());
 				}
 
 				if (callback != null)
@@ -78,9 +78,9 @@ namespace GalraLin.SDK {
 		/// null body with 4000.
 		/// </summary>
 		public static void WriteActionLog(Dictionary<string, object> logBody, Action<NZResult> callback) {
-            if (NZCore.instance.AssertCallback (NZCore.instance.isAuthorized, new NZResult (3002), callback))
+            if (NZCore.instance.AssertCallback (NZCore.instance.isAuthorized, new NZResult (NZResult.NZResultCode.NotAuthorized), callback))
 				return;
-			if (NZCore.instance.AssertCallback (logBody != null, new NZResult (4000, "body is invalid"), callback))
+			if (NZCore.instance.AssertCallback (logBody != null, new NZResult (NZResult.NZResultCode.InvalidParameter, "body is invalid"), callback))
 				return;
 			var request = NZSessionRequest.WriteActionLogRequest(logBody);
 
@@ -92,7 +92,7 @@ namespace GalraLin.SDK {
 						NZDebug.Error ("NZLogBucket::WriteActionLog result : " + result.ToString ());
 				} catch (Exception exp) {
 					NZDebug.Exception (exp);
-					result = new NZResult (4001, exp.ToString ());
+					result = new NZResult (NZResult.NZResultCode.ClientException, exp.ToString ());
 				}
 
 				if (callback != null)
@@ -101,9 +101,9 @@ namespace GalraLin.SDK {
 		}
 
 		public static void WriteNetworkLog(Dictionary<string, object> logBody, Action<NZResult> callback) {
-            if (NZCore.instance.AssertCallback (NZCore.instance.isAuthorized, new NZResult (3002), callback))
+            if (NZCore.instance.AssertCallback (NZCore.instance.isAuthorized, new NZResult (NZResult.NZResultCode.NotAuthorized), callback))
 				return;
-			if (NZCore.instance.AssertCallback (logBody != null, new NZResult (4000, "body is invalid"), callback))
+			if (NZCore.instance.AssertCallback (logBody != null, new NZResult (NZResult.NZResultCode.InvalidParameter, "body is invalid"), callback))
 				return;
             var request = NZSessionRequest.WriteNetworkLogRequest(logBody);
             NZCore.instance.SendRequest (request, (result, content) => {
@@ -114,7 +114,7 @@ namespace GalraLin.SDK {
 						NZDebug.Error ("NZLogBucket::WriteNetworkLog result : " + result.ToString ());
 				} catch (Exception exp) {
 					NZDebug.Exception (exp);
-					result = new NZResult (4001, exp.ToString ());
+					result = new NZResult (NZResult.NZResultCode.ClientException, exp.ToString ());
 				}
 
 				if (callback != null)
@@ -123,9 +123,9 @@ namespace GalraLin.SDK {
 		}
 
 		public static void WriteRoundLog(Dictionary<string, object> logBody, Action<NZResult> callback) {
-            if (NZCore.instance.AssertCallback (NZCore.instance.isAuthorized, new NZResult (3002), callback))
+            if (NZCore.instance.AssertCallback (NZCore.instance.isAuthorized, new NZResult (NZResult.NZResultCode.NotAuthorized), callback))
 				return;
-			if (NZCore.instance.AssertCallback (logBody != null, new NZResult (4000, "body is invalid"), callback))
+			if (NZCore.instance.AssertCallback (logBody != null, new NZResult (NZResult.NZResultCode.InvalidParameter, "body is invalid"), callback))
 				return;
 			var request = NZSessionRequest.WriteRoundLogRequest(logBody);
 			NZCore.instance.SendRequest (request, (result, content) => {
@@ -136,7 +136,7 @@ namespace GalraLin.SDK {
 						NZDebug.Error ("NZLogBucket::WriteRoundLog result : " + result.ToString ());
 				} catch (Exception exp) {
 					NZDebug.Exception (exp);
-					result = new NZResult (4001, exp.ToString ());
+					result = new NZResult (NZResult.NZResultCode.ClientException, exp.ToString ());
 				}
 
 				if (callback != null)
@@ -145,9 +145,9 @@ namespace GalraLin.SDK {
 		}
 
 		public static void WriteItemLog(Dictionary<string, object> logBody, Action<NZResult> callback) {
-            if (NZCore.instance.AssertCallback (NZCore.instance.isAuthorized, new NZResult (3002), callback))
+            if (NZCore.instance.AssertCallback (NZCore.instance.isAuthorized, new NZResult (NZResult.NZResultCode.NotAuthorized), callback))
 				return;
-			if (NZCore.instance.AssertCallback (logBody != null, new NZResult (4000, "body is invalid"), callback))
+			if (NZCore.instance.AssertCallback (logBody != null, new NZResult (NZResult.NZResultCode.InvalidParameter, "body is invalid"), callback))
 				return;
             var request = NZSessionRequest.WriteItemLogRequest(logBody);
             NZCore.instance.SendRequest (request, (result, content) => {
@@ -158,7 +158,7 @@ namespace GalraLin.SDK {
 						NZDebug.Error ("NZLogBucket::WriteItemLog result : " + result.ToString ());
 				} catch (Exception exp) {
 					NZDebug.Exception (exp);
-					result = new NZResult (4001, exp.ToString ());
+					result = new NZResult (NZResult.NZResultCode.ClientException, exp.ToString ());
 				}
 
 				if (callback != null)
@@ -167,9 +167,9 @@ namespace GalraLin.SDK {
 		}
 
 		public static void WriteResourceLog(Dictionary<string, object> logBody, Action<NZResult> callback) {
-            if (NZCore.instance.AssertCallback (NZCore.instance.isAuthorized, new NZResult (3002), callback))
+            if (NZCore.instance.AssertCallback (NZCore.instance.isAuthorized, new NZResult (NZResult.NZResultCode.NotAuthorized), callback))
 				return;
-			if (NZCore.instance.AssertCallback (logBody != null, new NZResult (4000, "body is invalid"), callback))
+			if (NZCore.instance.AssertCallback (logBody != null, new NZResult (NZResult.NZResultCode.InvalidParameter, "body is invalid"), callback))
 				return;
             var request = NZSessionRequest.WriteResourceLogRequest(logBody);
             NZCore.instance.SendRequest (request, (result, content) => {
@@ -180,7 +180,7 @@ namespace GalraLin.SDK {
 						NZDebug.Error ("NZLogBucket::WriteResourceLog result : " + result.ToString ());
 				} catch (Exception exp) {
 					NZDebug.Exception (exp);
-					result = new NZResult (4001, exp.ToString ());
+					result = new NZResult (NZResult.NZResultCode.ClientException, exp.ToString ());
 				}
 
 				if (callback != null)
@@ -194,7 +194,7 @@ namespace GalraLin.SDK {
         /// </summary>
         public static void AccumulateValue(string category, string action, string label, long value, Action<NZResult> callback){
             if (callback != null)
-                callback(new NZResult(200, ""));
+                callback(new NZResult(NZResult.NZResultCode.Success, ""));
         }
 
 		#endregion

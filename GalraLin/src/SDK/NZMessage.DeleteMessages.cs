@@ -14,9 +14,9 @@ namespace GalraLin.SDK
 		/// <param name="callback"></param>
 		public static void DeleteMessages(List<NZMessage> messages, Action<NZResult> callback)
 		{
-			if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), callback)) return;
-			if (NZCore.instance.AssertCallback(messages != null, new NZResult(4000, "messages is invalid"), callback)) return;
-			if (NZCore.instance.AssertCallback(messages.Count > 0, new NZResult(4000, "messages count is 0"), callback)) return;
+			if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
+			if (NZCore.instance.AssertCallback(messages != null, new NZResult(NZResult.NZResultCode.InvalidParameter, "messages is invalid"), callback)) return;
+			if (NZCore.instance.AssertCallback(messages.Count > 0, new NZResult(NZResult.NZResultCode.InvalidParameter, "messages count is 0"), callback)) return;
 			var sessionRequest = NZSessionRequest.DeleteMessagesRequest(messages);
 			NZCore.instance.SendRequest(sessionRequest, (result, content) =>
 			{
@@ -38,7 +38,7 @@ namespace GalraLin.SDK
 				catch (Exception ex)
 				{
 					NZDebug.Exception(ex);
-					result = new NZResult(4001, ex.ToString());
+					result = new NZResult(NZResult.NZResultCode.ClientException, ex.ToString());
 				}
 				if (callback != null) { callback(result); }
 			});

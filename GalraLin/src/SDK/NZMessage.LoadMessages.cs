@@ -18,10 +18,10 @@ namespace GalraLin.SDK
 		/// <param name="callback">callback</param>
 		public static void LoadMessages(string messageBoxId, NZMessageState states, long pageKey, int count, Action<NZResult, NZMessageResponse> callback)
 		{
-			if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), (NZMessageResponse)null, callback)) return;
+			if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), (NZMessageResponse)null, callback)) return;
 			// A count below 1 is rejected before any request is sent. The page key and states are
 			// passed on without checks.
-			if (NZCore.instance.AssertCallback(count >= 1, new NZResult(4000, "count less than 1"), (NZMessageResponse)null, callback)) return;
+			if (NZCore.instance.AssertCallback(count >= 1, new NZResult(NZResult.NZResultCode.InvalidParameter, "count less than 1"), (NZMessageResponse)null, callback)) return;
 			var sessionRequest = NZSessionRequest.LoadMessagesRequest(messageBoxId, states, pageKey, count);
 			NZCore.instance.SendRequest(sessionRequest, (result, content) =>
 			{
@@ -61,7 +61,7 @@ namespace GalraLin.SDK
 					NZDebug.Exception(ex);
 					// A parse error after messages were filled still hands back the messages
 					// gathered so far, together with the 4001 result.
-					result = new NZResult(4001, ex.ToString());
+					result = new NZResult(NZResult.NZResultCode.ClientException, ex.ToString());
 				}
 				// A response object is always delivered, even when the request fails.
 				var response = new NZMessageResponse() { messages = messages, nextPageKey = nextPageKey, maxCount = maxCount, totalCount = totalCount };

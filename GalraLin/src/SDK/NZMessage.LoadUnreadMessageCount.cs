@@ -17,7 +17,7 @@ namespace GalraLin.SDK
 		{
 			// The count is 0 on every failure path, so a caller must check the result to tell
 			// failure from an empty box.
-			if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), 0, callback)) return;
+			if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), 0, callback)) return;
 			var sessionRequest = NZSessionRequest.LoadUnreadMessageCountsRequest(messageBoxId);
 			NZCore.instance.SendRequest(sessionRequest, (result, content) =>
 			{
@@ -38,7 +38,7 @@ namespace GalraLin.SDK
 				catch(Exception ex)
 				{
 					NZDebug.Exception(ex);
-					result = new NZResult(4001, ex.ToString());
+					result = new NZResult(NZResult.NZResultCode.ClientException, ex.ToString());
 				}
 				if (callback != null) { callback(result, count); }
 			});

@@ -14,11 +14,11 @@ namespace GalraLin.SDK
 		/// <param name="callback"></param>
 		public static void MarkAsReadMessages(List<NZMessage> messages, Action<NZResult> callback)
 		{
-			if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), callback)) return;
+			if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), callback)) return;
 			// The null check must come before the Count check, because AssertCallback returns
 			// before messages.Count is reached.
-			if (NZCore.instance.AssertCallback(messages != null, new NZResult(4000, "messages is invalid"), callback)) return;
-			if (NZCore.instance.AssertCallback(messages.Count > 0, new NZResult(4000, "messages count is 0"), callback)) return;
+			if (NZCore.instance.AssertCallback(messages != null, new NZResult(NZResult.NZResultCode.InvalidParameter, "messages is invalid"), callback)) return;
+			if (NZCore.instance.AssertCallback(messages.Count > 0, new NZResult(NZResult.NZResultCode.InvalidParameter, "messages count is 0"), callback)) return;
 			var sessionRequest = NZSessionRequest.MarkAsReadMessagesRequest(messages);
 			NZCore.instance.SendRequest(sessionRequest, (result, content) =>
 			{
@@ -43,7 +43,7 @@ namespace GalraLin.SDK
 				catch (Exception ex)
 				{
 					NZDebug.Exception(ex);
-					result = new NZResult(4001, ex.ToString());
+					result = new NZResult(NZResult.NZResultCode.ClientException, ex.ToString());
 				}
 				if (callback != null) { callback(result); }
 			});

@@ -68,8 +68,8 @@ namespace GalraLin.SDK
 		{
 			// Each guard reports its failure through the callback and returns; code 3002 is for an
 			// unauthorised session and 4000 for bad arguments.
-			if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), (List<NZPlayer>)null, callback)) return;
-			if (NZCore.instance.AssertCallback(playerIds != null && playerIds.Count > 0, new NZResult(4000, "playerIds is invalid"), (List<NZPlayer>)null, callback)) return;
+			if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), (List<NZPlayer>)null, callback)) return;
+			if (NZCore.instance.AssertCallback(playerIds != null && playerIds.Count > 0, new NZResult(NZResult.NZResultCode.InvalidParameter, "playerIds is invalid"), (List<NZPlayer>)null, callback)) return;
 
 			var sessionRequest = NZSessionRequest.LoadPlayersRequest(playerIds);
 			NZCore.instance.SendRequest(sessionRequest, (result, content) =>
@@ -99,7 +99,7 @@ namespace GalraLin.SDK
 				catch (Exception ex)
 				{
 					NZDebug.Exception(ex);
-					result = new NZResult(4001, ex.ToString());
+					result = new NZResult(NZResult.NZResultCode.ClientException, ex.ToString());
 					players = null;
 				}
 
@@ -115,8 +115,8 @@ namespace GalraLin.SDK
 		[ResponseId("players")]
 		public static void LoadPlayersWithIdpIds(List<string> idpIds, Action<NZResult, Dictionary<string, NZPlayer>> callback)
 		{
-			if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(3002), (Dictionary<string, NZPlayer>)null, callback)) return;
-			if (NZCore.instance.AssertCallback(idpIds != null && idpIds.Count > 0, new NZResult(4000, "idpIds is invalid"), (Dictionary<string, NZPlayer>)null, callback)) return;
+			if (NZCore.instance.AssertCallback(NZCore.instance.isAuthorized, new NZResult(NZResult.NZResultCode.NotAuthorized), (Dictionary<string, NZPlayer>)null, callback)) return;
+			if (NZCore.instance.AssertCallback(idpIds != null && idpIds.Count > 0, new NZResult(NZResult.NZResultCode.InvalidParameter, "idpIds is invalid"), (Dictionary<string, NZPlayer>)null, callback)) return;
 
 			// The provider code comes from the signed-in account, so the ids are taken to belong
 			// to that same provider.
@@ -155,7 +155,7 @@ namespace GalraLin.SDK
 				catch (Exception ex)
 				{
 					NZDebug.Exception(ex);
-					result = new NZResult(4001, ex.ToString());
+					result = new NZResult(NZResult.NZResultCode.ClientException, ex.ToString());
 					players = null;
 				}
 

@@ -16,7 +16,7 @@ namespace GalraLin.SDK.Kakao
             {
                 // Both branches pass the result on unchanged, so the callback runs for every
                 // status code.
-                if (result.code == 200)
+                if (result.code == NZResult.NZResultCode.Success)
                 {
                     callback(result);
                 }
@@ -32,7 +32,7 @@ namespace GalraLin.SDK.Kakao
 
             NZKakaoRequest.Request(api, body, (result, content) =>
             {
-                if (result.code == 200)
+                if (result.code == NZResult.NZResultCode.Success)
                 {
                     callback(result);
                 }

@@ -35,7 +35,7 @@ namespace GalraLin.SDK.Kakao
                 {
                     // Any parse failure turns a success into code 4001 with the exception message,
                     // and the callback still runs.
-                    result.code = 4001;
+                    result.code = NZResult.NZResultCode.ClientException;
                     result.description = e.Message;
                 }
 
@@ -75,7 +75,7 @@ namespace GalraLin.SDK.Kakao
                 }
                 catch (Exception e)
                 {
-                    result.code = 4001;
+                    result.code = NZResult.NZResultCode.ClientException;
                     result.description = e.Message;
                 }
 
@@ -120,7 +120,7 @@ namespace GalraLin.SDK.Kakao
                 }
                 catch (Exception e)
                 {
-                    result.code = 4001;
+                    result.code = NZResult.NZResultCode.ClientException;
                     result.description = e.Message;
                 }
 
@@ -162,7 +162,7 @@ namespace GalraLin.SDK.Kakao
                 }
                 catch (Exception e)
                 {
-                    result.code = 4001;
+                    result.code = NZResult.NZResultCode.ClientException;
                     result.description = e.Message;
                 }
 

@@ -40,7 +40,7 @@ namespace GalraLin.SDK.Kakao
                     NZDebug.Exception(e);
                     // A body that fails to parse replaces the HTTP code with 4001 and leaves
                     // content null.
-                    code = 4001;
+                    code = NZResult.NZResultCode.ClientException;
                 }
 
                 callback(new NZResult(code), content);

@@ -9,7 +9,7 @@ namespace GalraLin.SDK.Message
         {
             // 200 is the only code treated as success; every other code, including unlisted ones,
             // gets the retry text.
-            if (code == 200)
+            if (code == NZResult.NZResultCode.Success)
                 return "성공";
             else
                 return string.Format("알 수 없는 오류({0})가 발생했습니다.\r\n재시도 해주세요.", code);
@@ -17,7 +17,7 @@ namespace GalraLin.SDK.Message
 
         public static string GetEn(int code)
         {
-            if (code == 200)
+            if (code == NZResult.NZResultCode.Success)
                 return "Success";
             else
                 return string.Format("Unknown error({0}) has occurred.\r\nPlease try again.", code);
