@@ -44,8 +44,7 @@ namespace GalraLin
 		{
 			try
             {
-                string dicStr = "";
-                dicStr = NZPlatform.SharedData;
+                string dicStr = NZPlatform.SharedData;
 
                 NZDebug.Verbose(dicStr);
 				Dictionary<string, object> content = NZJson.JsonToObject<Dictionary<string, object>>(dicStr);

@@ -217,11 +217,11 @@ namespace GalraLin.Internal
         {
             NZDebug.Verbose("NZCore::ConnectAndUpdateInfodeskAndLogin(" + account + ", " + authData + ")");
 
-            string Url = (string)NZCore.instance.configuration["sessionUrl"];
+            string url = (string)NZCore.instance.configuration["sessionUrl"];
 
             // An open failure goes to the callback, with a null second result, so SendRequest does
             // not try Resume again on a connection that cannot open.
-            _sessionConnection.Open(Url, (NZResult x) => {
+            _sessionConnection.Open(url, (NZResult x) => {
                 if (!x.isSuccess) {
                     if (callback != null) callback(x, null);
                     return;
@@ -631,7 +631,7 @@ namespace GalraLin.Internal
                 .Append("&market=" + NZCore.instance.configuration.market)
                 .Append("&lang=" + NZSystemInternal.instance.languageCode)
                 .Append("&deviceId=" + NZSystemInternal.instance.deviceId);
-            NZWWW.Request(queryParameter.ToString(), NZWWW.NZHttpMethod.Get, (Dictionary<string, string>)null, (Dictionary<string, object>)null, delegate(bool res, string text) {
+            NZWWW.Request(queryParameter.ToString(), NZWWW.NZHttpMethod.Get, null, null, delegate(bool res, string text) {
                 NZResult result = null;
                 if (res && !string.IsNullOrEmpty(text)) {
                     // Parsing response of http request 

@@ -60,16 +60,16 @@ namespace GalraLin.Internal
             
             NZDebug.Verbose("NZGameServer::Connect : " + addr);
             
-            string requestString = "session://v2/app/login";
+            string uri = "session://v2/app/login";
             var body = new Dictionary<string, object>();
             body.Add("appId", NZApplication.configuration.appId);
             body.Add("appSecret", NZApplication.configuration.appSecret);
             body.Add("playerId", NZLocalPlayer.currentPlayer.playerId);
             
-            var concurrentId = NZAuth.accessToken;
-            body.Add("zat", concurrentId);
+            var zat = NZAuth.accessToken;
+            body.Add("zat", zat);
 
-            var request = new NZSessionRequest(requestString, body);
+            var request = new NZSessionRequest(uri, body);
             // The login prerequest carries a fixed transaction number rather than a generated one.
             request.transactionNo = 12345678; 
             var prereq = request.EncodedRequestString();

@@ -62,7 +62,7 @@ namespace GalraLin.Internal
                 callback(new NZResult(NZResult.NZResultCode.Success));
             else
             {
-                System.Net.ServicePointManager.ServerCertificateValidationCallback += ins_RemoteCertificateValidationCallback;
+                System.Net.ServicePointManager.ServerCertificateValidationCallback += ValidateServerCertificate;
 
                 ws = new WebSocket(serverAddress);
 
@@ -94,7 +94,7 @@ namespace GalraLin.Internal
             }
         }
 
-        bool ins_RemoteCertificateValidationCallback(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
+        bool ValidateServerCertificate(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
         {
             NZDebug.Verbose("CERT : " + certificate.Subject);
             return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
@@ -273,7 +273,7 @@ namespace GalraLin.Internal
                             Int32 txNo = (Int32)(Int64)header["txNo"];
                             // txNo is copied into the body so that push listeners can see which
                             // transaction a message carries.
-                            body.Add("txNo", (Int32)txNo);
+                            body.Add("txNo", txNo);
 
                             if (transactions.ContainsKey(txNo))
                             {
@@ -325,9 +325,9 @@ namespace GalraLin.Internal
                     });
                 }
             }
-            catch (Exception eee)
+            catch (Exception ex)
             {
-                NZDebug.Exception(eee);
+                NZDebug.Exception(ex);
             }
         }
 
@@ -355,9 +355,7 @@ namespace GalraLin.Internal
             try
             {
                 NZDebug.Debug("NZSessionConnection::SendPing()");
-                bool aw =
-                    true;
-                NZDebug.Debug("NZSessionConnection::SendPing() result : " + (aw ? "true" : "false"));
+                NZDebug.Debug("NZSessionConnection::SendPing() result : true");
             }
             catch (Exception ee)
             {
@@ -418,7 +416,7 @@ namespace GalraLin.Internal
                                 // A timeout passes a content dictionary that holds only txNo, so
                                 // callers can tell which request failed.
                                 Dictionary<string, object> content = new Dictionary<string, object>();
-                                content.Add("txNo", (Int32)txNo);
+                                content.Add("txNo", txNo);
 
                                 callback(new NZResult(NZResult.NZResultCode.ServerTimeout), content);
                             }

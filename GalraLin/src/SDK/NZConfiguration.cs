@@ -116,16 +116,14 @@ namespace GalraLin.SDK
 
             try
             {
-                String sdkConfig = "";
-
-                sdkConfig = NZPlatform.SharedData;
+                String sdkConfig = NZPlatform.SharedData;
                 NZDebug.Verbose(sdkConfig);
 
-                Dictionary<String, object> rv = NZJson.JsonToObject<Dictionary<String, object>>(sdkConfig);
-                NZDebug.Verbose(rv["configuration"].GetType().FullName);
+                Dictionary<String, object> sharedData = NZJson.JsonToObject<Dictionary<String, object>>(sdkConfig);
+                NZDebug.Verbose(sharedData["configuration"].GetType().FullName);
                 // This replaces the whole backing dictionary, so the URLs must be written after it
                 // or they would be lost.
-                this._dictionary = (Dictionary<String, object>)rv["configuration"];
+                this._dictionary = (Dictionary<String, object>)sharedData["configuration"];
 
                 // Overwrite infodesk url
                 this[keyInfodeskUrl] = InfodeskUrl(serverZone, serverType);

@@ -44,11 +44,11 @@ namespace GalraLin.SDK {
 
 		public static void UnregisterOnlinPushListener(Action<Dictionary<string, object>> listener) {
             // A listener that was never registered is ignored. The map entry goes with it.
-            Action<string, Dictionary<string, object>> listener2;
-            if (listenerPair == null || !listenerPair.TryGetValue(listener, out listener2))
+            Action<string, Dictionary<string, object>> handler;
+            if (listenerPair == null || !listenerPair.TryGetValue(listener, out handler))
                 return;
             listenerPair.Remove(listener);
-			NZCore.instance.sessionConnection.RemoveOnlinePushListener(listener2);
+			NZCore.instance.sessionConnection.RemoveOnlinePushListener(handler);
 		}
 	}
 
