@@ -1,7 +1,8 @@
 // Stand-in for the mobile platform SDK (a host program, not rebuilt): the Terms, Support,
-// SocialLeaderboard and KakaoIngameService services that GalraLin lacks. InterfaceBroker reaches them
-// by the same dispatch as GalraLin's classes (GalraLin.SDK.NZ<Service>, [ResponseId]) once the host has
-// loaded this assembly. They answer from what they are given and from GalraLin where they can.
+// SocialLeaderboard and KakaoIngameService services that GalraLin lacks. InterfaceBroker reaches
+// them by the same dispatch as GalraLin's classes (GalraLin.SDK.NZ<Service>, [ResponseId]) once the
+// host has loaded this assembly. They answer from what they are given and from GalraLin where they
+// can.
 using System;
 using System.Collections.Generic;
 using System.Linq;
